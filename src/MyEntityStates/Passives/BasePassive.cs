@@ -1,0 +1,51 @@
+using UnityEngine;
+using RoR2;
+using EntityStates;
+
+using UnityEngine.AddressableAssets;
+
+namespace RandomSkills.MyEntityStates.Passives
+{
+    /// <summary>
+    /// Sets up a passive by saving the chosen index on the body and returning to main at once; the
+    /// stat changes take effect as this state exits.
+    /// </summary>
+    public class BasePassive : BaseState
+    {
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            // A new component is added on every entry, so GetComponent in OnExit returns the first
+            // one added, not necessarily the latest.
+            MercPassiveIndex mPI = base.gameObject.AddComponent<MercPassiveIndex>();
+            mPI.passiveIndex = this.i;
+            this.outer.SetNextStateToMain();
+        }
+
+        public override void OnExit()
+        {
+            MercPassiveIndex mPI = base.gameObject.GetComponent<MercPassiveIndex>();
+            int i = mPI.passiveIndex;
+            switch (i)
+            {
+                case 1:
+                    base.characterBody.baseJumpCount = 1;
+                    base.characterBody.baseCrit = 50f;
+                    // Each time this passive is applied, another ConvertCritChanceToCritDamage
+                    // item is added, so reapplying stacks it.
+                    base.characterBody.inventory.GiveItem(RoR2.DLC1Content.Items.ConvertCritChanceToCritDamage.itemIndex, 1);
+                    break;
+                // Any index other than 1, including 0, applies the mobility setup.
+                default:
+                    base.characterBody.baseJumpCount = 2;
+                    base.characterBody.bodyFlags |= CharacterBody.BodyFlags.SprintAnyDirection;
+                    base.characterBody.baseAcceleration = 100f;
+                    break;
+            }
+
+            base.OnExit();
+        }
+
+        public int i = 0;
+    }
+}
