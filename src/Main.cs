@@ -310,7 +310,7 @@ namespace RandomSkills
             if (GayMerc.Value)
             {
                 // The upper bound of Unity's int RandomRangeInt is exclusive.
-                int colorSelector = UnityEngine.Random.RandomRangeInt(1, 3);
+                int colorSelector = UnityEngine.Random.RandomRangeInt(1, 4);
                 float timer = 0f;
                 float color1 = 0f;
                 float color2 = 0f;
@@ -345,12 +345,12 @@ namespace RandomSkills
                                             if (color1 >= 255f)
                                             {
                                                 invert1 = true;
-                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 3);
+                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 4);
                                             }
                                             if (color1 <= 0f)
                                             {
                                                 invert1 = false;
-                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 3);
+                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 4);
                                             }
                                             break;
                                         case 2:
@@ -358,12 +358,12 @@ namespace RandomSkills
                                             if (color2 >= 255f)
                                             {
                                                 invert2 = true;
-                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 3);
+                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 4);
                                             }
                                             if (color2 <= 0f)
                                             {
                                                 invert2 = false;
-                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 3);
+                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 4);
                                             }
                                             break;
                                         case 3:
@@ -371,12 +371,12 @@ namespace RandomSkills
                                             if (color3 >= 255f)
                                             {
                                                 invert3 = true;
-                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 3);
+                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 4);
                                             }
                                             if (color3 <= 0f)
                                             {
                                                 invert3 = false;
-                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 3);
+                                                colorSelector = UnityEngine.Random.RandomRangeInt(1, 4);
                                             }
                                             break;
                                     }
@@ -435,7 +435,7 @@ namespace RandomSkills
                 {
                     if (self.characterBody.bodyIndex == Huntress.GetComponent<CharacterBody>().bodyIndex)
                     {
-                        if (self.characterBody.skillLocator.primary.skillDef == self.characterBody.skillLocator.secondary.skillFamily.variants[1].skillDef)
+                        if (self.characterBody.skillLocator.primary.skillDef == self.characterBody.skillLocator.primary.skillFamily.variants[2].skillDef)
                         {
                             self.search.maxDistanceFilter = SplinterRange.Value;
                             self.search.maxAngleFilter = SplinterAngle.Value;
@@ -477,8 +477,8 @@ namespace RandomSkills
                 matMerc.mainTexture = texture;
             }
 
-            // swordColor is a local captured by both hooks below. Setting it in the Dragon branch
-            // changes the colour every later Merc and skin application uses.
+            // swordColor is a local captured by both hooks below. Each Merc start sets it (orange
+            // with Dragon's Tooth, cyan otherwise), and skin applications use the latest value.
             Color32 swordColor = new Color32(0, 255, 255, 255);
             matSword = UnityEngine.Object.Instantiate<Material>(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/MercBody").transform.GetChild(0).GetChild(0).GetChild(2).gameObject.GetComponent<SkinnedMeshRenderer>().material);
             matSword.name = "matMercWhiteSword";
@@ -562,6 +562,7 @@ namespace RandomSkills
                                                                                         // Tanto and Dragon's Tooth are assumed to be primary
                                                                                         // variants 1 and 2, which depends on AddTanto
                                                                                         // running before AddTooth.
+                                                                                        swordColor = new Color32(0, 255, 255, 255);
                                                                                         bool Tanto = xd.primary.skillDef == xd.primary.skillFamily.variants[1].skillDef;
                                                                                         bool Dragon = xd.primary.skillDef == xd.primary.skillFamily.variants[2].skillDef;
                                                                                         if (Tanto)
@@ -611,9 +612,7 @@ namespace RandomSkills
                                                                                         }
 
                                                                                         // Both sword lights take swordColor. This is orange
-                                                                                        // after a Dragon branch and cyan otherwise, unless
-                                                                                        // an earlier Dragon already changed the shared
-                                                                                        // value.
+                                                                                        // after a Dragon branch and cyan otherwise.
                                                                                         characterModel.baseLightInfos[0].defaultColor = swordColor;
                                                                                         characterModel.baseLightInfos[1].defaultColor = swordColor;
 
@@ -1530,8 +1529,8 @@ namespace RandomSkills
                 cooldown = 0f,
                 maxStock = 1,
                 rechargeStock = 1,
-                stepCount = 6,
-                stepGrace = 1f,
+                stepCount = (int)TantoStepCount.Value,
+                stepGrace = TantoStepGraceDuration.Value,
                 rByte = Properties.Resources.Tanto,
                 name = "Tanto",
                 desc = "<style=cIsUtility>Agile</style>. <style=cIsUtility>Teleport</style> a short distance and unleash a quick combo for <style=cIsDamage>" + TantoStepCount.Value + "x" + TantoDefaultDamageCoeff.Value * 100f + "% + " + TantoFinisherDamageCoeff.Value * 100f + "% damage</style>.",
@@ -1583,7 +1582,7 @@ namespace RandomSkills
                 {
                 }
             };
-            AddGenericCombatSkill(Ronket);
+            AddBasicSkill(Ronket, InterruptPriority.Skill, "Weapon", true, RonketCancelSprint.Value, false, isCombat: false);
             // This hook is global. It applies to every ProjectileImpactExplosion whose damage type
             // is AOE, not only this skill's rocket.
             On.RoR2.Projectile.ProjectileImpactExplosion.FixedUpdate += ProjectileImpactExplosion_FixedUpdate;
@@ -1819,8 +1818,8 @@ namespace RandomSkills
             skillDef.skillDescriptionToken = $"{text}_{text2}_SAVAGEALT{variants}_DESCRIPTION";
             // These strings are fixed here, so the name and desc passed in are not used for this
             // def.
-            LanguageAPI.Add(skillDef.skillNameToken, "Weldingtorch");
-            LanguageAPI.Add(skillDef.skillDescriptionToken, "W + M1");
+            LanguageAPI.Add(skillDef.skillNameToken, name);
+            LanguageAPI.Add(skillDef.skillDescriptionToken, desc);
             Array.Resize<SkillFamily.Variant>(ref skillFamily.variants, variants + 1);
             skillFamily.variants[skillFamily.variants.Length - 1] = new SkillFamily.Variant
             {
@@ -1962,9 +1961,9 @@ namespace RandomSkills
                 // Zero damage keeps this blast from hitting for extra damage on top of the
                 // original explosion.
                 blastAttack.baseDamage = 0f;
-                // The push is four times the projectile's scaled force. For example, force 1000
-                // with blast coefficient 1 gives 4000.
-                blastAttack.baseForce = self.projectileDamage.force * self.blastDamageCoefficient * 4f;
+                // The push is the projectile's scaled force times Ronket's self knockback setting.
+                // For example, force 1000 with blast coefficient 1 and the default 4 gives 4000.
+                blastAttack.baseForce = self.projectileDamage.force * self.blastDamageCoefficient * RonketKnockbackCoeff.Value;
                 blastAttack.radius = self.blastRadius;
                 blastAttack.attacker = (self.projectileController.owner ? self.projectileController.owner.gameObject : null);
                 blastAttack.inflictor = self.gameObject;

@@ -60,10 +60,8 @@ namespace RandomSkills.MyEntityStates
                 for (int i = 0; i < instances.Count; i++)
                 {
                     ProjectileController projectileController = instances[i];
-                    // The distance test compares a squared distance, so ParryRange acts as range
-                    // squared here. A value of 25 means 5 units. BullseyeSearch below uses the
-                    // same value as a plain distance.
-                    if (projectileController.cannotBeDeleted || projectileController.teamFilter.teamIndex == characterBody.master.teamIndex || (projectileController.transform.position - characterBody.corePosition).sqrMagnitude >= Main.ParryRange.Value) continue;
+                    // ParryRange is a plain distance here, as in the BullseyeSearch below.
+                    if (projectileController.cannotBeDeleted || projectileController.teamFilter.teamIndex == characterBody.master.teamIndex || (projectileController.transform.position - characterBody.corePosition).magnitude >= Main.ParryRange.Value) continue;
                     if (projectileController.rigidbody)
                     {
                         float magnitude = projectileController.rigidbody.velocity.magnitude;

@@ -35,7 +35,7 @@ namespace RandomSkills.MyEntityStates
             GameObject prefab = EntityStates.LemurianBruiserMonster.FireMegaFireball.projectilePrefab;
             prefab.GetComponent<ProjectileImpactExplosion>().blastRadius = Main.RonketRadius.Value;
             prefab.GetComponent<ProjectileImpactExplosion>().bonusBlastForce = Vector3.up * 20;
-            prefab.GetComponent<ProjectileDamage>().damageType |= DamageType.BonusToLowHealth;
+            prefab.GetComponent<ProjectileDamage>().damageType |= DamageType.AOE;
             ProjectileManager.instance.FireProjectile(prefab, aimRay.origin, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat * Main.RonketDamage.Value, EntityStates.LemurianBruiserMonster.FireMegaFireball.force, Util.CheckRoll(critStat, base.characterBody.master), DamageColorIndex.Default, null, 120f);
         }
         public override void FixedUpdate()

@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+using RandomSkills;
+using StandIn;
+using Xunit;
+
+// Every test drives the one static stand-in world, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RandomSkills.Tests
+{
+    /// <summary>Loads the plug-in through the loader stand-in, with its own config folder.</summary>
+    static class Host
+    {
+        public static string Load(string existingConfig = null)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "randomskills-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            if (existingConfig != null)
+            {
+                File.WriteAllText(Path.Combine(folder, Main.PluginGUID + ".cfg"), existingConfig);
+            }
+            PluginLoader.Load(typeof(Main), folder);
+            return Path.Combine(folder, Main.PluginGUID + ".cfg");
+        }
+    }
+}
