@@ -191,10 +191,11 @@ namespace UnityEngine
         public void CrossFadeInFixedTime(string stateName, float transitionDuration, int layer = -1) => playing[Math.Max(0, layer)] = stateName;
     }
 
+    /// <summary>The engine's log; here standard error, so it stays apart from the host's output.</summary>
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
+        public static void Log(object message) => Console.Error.WriteLine(message);
+        public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
     }
 

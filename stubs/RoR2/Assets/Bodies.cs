@@ -174,6 +174,7 @@ namespace StandIn
             var capsule = body.AddComponent<CapsuleCollider>();
             capsule.radius = r.hp >= 1000 ? 2.5f : 0.5f;
             capsule.height = r.hp >= 1000 ? 8f : 1.8f;
+            capsule.center = new Vector3(0f, capsule.height / 2f, 0f);
             motor.mass = r.hp >= 1000 ? 1000f : 100f;
             var rb = body.AddComponent<Rigidbody>();
             rb.isKinematic = true;
