@@ -106,7 +106,7 @@ namespace RoR2
                     if (!pierce) break;
                 }
             }
-            EventLog.Add("attack", $"{Hits.Name(owner)} bullet x{bulletCount} dmg {Hits.N(damage)} range {Hits.N(_maxDistance)} {damageType} hits {hits}");
+            EventLog.Add("attack", $"{Hits.Name(owner)} bullet x{bulletCount} dmg {Hits.N(damage)} range {Hits.N(_maxDistance)} spread {Hits.N(maxSpread)} {damageType} hits {hits}");
         }
 
         // A random direction between minSpread and maxSpread degrees off the aim.
