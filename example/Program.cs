@@ -12,7 +12,7 @@ class Program
     {
         if (args.Length == 0 || args[0].StartsWith("-"))
         {
-            Console.Error.WriteLine("usage: example BODY [--loadout \"Name,Name\"] [--enemies N@D[:HP]] [--hold button:from-to]... [--aim ahead|down|ground:D] [--seconds T] [--config DIR]");
+            Console.Error.WriteLine("usage: example BODY [--loadout \"Name,Name\"] [--enemies N@D[:HP][:boss]] [--hold button:from-to]... [--aim ahead|up|down|ground:D] [--seconds T] [--config DIR]");
             return 2;
         }
         string body = args[0], config = "./BepInEx/config", loadout = "", enemies = null, aim = "ahead";
@@ -39,8 +39,9 @@ class Program
         {
             string[] countAndRest = enemies.Split('@');
             string[] distanceAndHealth = countAndRest[1].Split(':');
+            string health = distanceAndHealth.Skip(1).FirstOrDefault(p => p != "boss");
             Stage.SpawnEnemies("LemurianBody", int.Parse(countAndRest[0]), F(distanceAndHealth[0]),
-                distanceAndHealth.Length > 1 ? F(distanceAndHealth[1]) : 0f);
+                health != null ? F(health) : 0f, distanceAndHealth.Contains("boss"));
         }
         foreach (string hold in holds)
         {
@@ -49,6 +50,7 @@ class Program
             Stage.Hold(buttonAndTimes[0], F(times[0]), F(times[1]));
         }
         if (aim == "down") Stage.AimDown();
+        else if (aim == "up") Stage.AimUp();
         else if (aim.StartsWith("ground:")) Stage.AimAtGround(F(aim.Substring(7)));
         else Stage.AimAhead();
 

@@ -1816,8 +1816,6 @@ namespace RandomSkills
             skillDef.skillName = $"{text}_{text2}_SAVAGEALT{variants}_NAME";
             skillDef.skillNameToken = $"{text}_{text2}_SAVAGEALT{variants}_NAME";
             skillDef.skillDescriptionToken = $"{text}_{text2}_SAVAGEALT{variants}_DESCRIPTION";
-            // These strings are fixed here, so the name and desc passed in are not used for this
-            // def.
             LanguageAPI.Add(skillDef.skillNameToken, name);
             LanguageAPI.Add(skillDef.skillDescriptionToken, desc);
             Array.Resize<SkillFamily.Variant>(ref skillFamily.variants, variants + 1);

@@ -93,7 +93,7 @@ namespace RandomSkills.MyEntityStates
 			}
 			// Shots require the cooldown to strictly exceed the rate, so at most one shot fires
 			// per fixed tick.
-			if (base.inputBank.skill1.down && this.fireCooldown > Main.BarrageRate.Value)
+			if (base.inputBank.skill1.down && this.fireCooldown > Main.BarrageRate.Value && !beginExit)
 			{
 				this.fire();
 				this.fireCount -= 1;

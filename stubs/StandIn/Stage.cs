@@ -61,8 +61,9 @@ namespace StandIn
         }
 
         /// <summary>Spawns `count` monsters ("LemurianBody") `distance` m ahead of the origin (+z),
-        /// side by side 3 m apart, optionally with this much maximum health.</summary>
-        public static List<CharacterBody> SpawnEnemies(string bodyName, int count, float distance, float health = 0f)
+        /// side by side 3 m apart, optionally with this much maximum health, and as the teleporter
+        /// boss (their masters are bosses).</summary>
+        public static List<CharacterBody> SpawnEnemies(string bodyName, int count, float distance, float health = 0f, bool boss = false)
         {
             GameObject prefab = Assets.Load<GameObject>("prefabs/characterbodies/" + bodyName)
                 ?? throw new ArgumentException("no body prefab " + bodyName);
@@ -73,6 +74,7 @@ namespace StandIn
                 GameObject go = Object.Instantiate(prefab, pos, Quaternion.LookRotation(Vector3.back));
                 var body = go.GetComponent<CharacterBody>();
                 if (health > 0f) { body.baseMaxHealth = health; body.levelMaxHealth = 0f; }
+                body.master.isBoss = boss;
                 list.Add(body);
             }
             Enemies.AddRange(list);
@@ -91,6 +93,8 @@ namespace StandIn
 
         /// <summary>Aims level, straight ahead (+z).</summary>
         public static void AimAhead() => aim = b => Vector3.forward;
+        /// <summary>Aims straight up, at the sky (a ray that meets nothing).</summary>
+        public static void AimUp() => aim = b => Vector3.up;
         /// <summary>Aims straight down.</summary>
         public static void AimDown() => aim = b => Vector3.down;
         /// <summary>Aims at the ground `distance` m ahead of the body.</summary>

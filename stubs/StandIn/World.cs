@@ -40,7 +40,6 @@ namespace StandIn
         }
 
         public static void MarkAsPrefab(GameObject go) => go.prefabFlag = true;
-        public static bool IsPrefab(GameObject go) => go.IsPrefab;
 
         public static void Tick()
         {

@@ -169,6 +169,8 @@ namespace UnityEngine
             }
             c.Shape(out Vector3 a, out Vector3 b, out float r);
             r += rad;
+            // As in the engine, a cast does not see a collider that its start already lies inside.
+            if ((ClosestOnSegment(a, b, o) - o).sqrMagnitude < r * r) return false;
             // March along the ray to the closest approach with the segment, then solve for the entry.
             float best = float.MaxValue, bt = 0f;
             const int n = 16;

@@ -174,7 +174,18 @@ namespace UnityEngine
         public bool GetBool(string name) => Get<bool>(StringToHash(name));
         public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => parameters[id] = value;
-        public float GetFloat(string name) => Get<float>(StringToHash(name));
+        // A float that a playing clip's curve drives reads from the clip's time (played at the speed
+        // its rate parameter holds); any other float reads what was set.
+        public float GetFloat(string name)
+        {
+            foreach (var p in playing)
+                if (curves.TryGetValue(p.Value, out var c) && c.param == name)
+                {
+                    float t = (Time.fixedTime - playedAt[p.Key]) * speed * (c.rate != null ? GetFloat(c.rate) : 1f) + 1e-4f;
+                    return t >= c.from && t < c.to ? 1f : 0f;
+                }
+            return Get<float>(StringToHash(name));
+        }
         public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => parameters[id] = value;
         // Damped: move toward the target as the engine does over deltaTime.
@@ -187,16 +198,24 @@ namespace UnityEngine
         public int GetLayerIndex(string layerName) => layerNames.IndexOf(layerName);
         public void SetLayerWeight(int layerIndex, float weight) => weights[layerIndex] = weight;
 
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) => playing[Math.Max(0, layer)] = stateName;
-        public void CrossFadeInFixedTime(string stateName, float transitionDuration, int layer = -1) => playing[Math.Max(0, layer)] = stateName;
+        /// <summary>Float curves of the controller's clips (host data): state -> the parameter its 1 s clip
+        /// drives, the rate parameter it plays at, and the normalised times between which the curve is 1.</summary>
+        internal Dictionary<string, (string param, string rate, float from, float to)> curves = new Dictionary<string, (string, string, float, float)>();
+        readonly Dictionary<int, float> playedAt = new Dictionary<int, float>();
+
+        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) => Play(stateName, layer);
+        public void CrossFadeInFixedTime(string stateName, float transitionDuration, int layer = -1) => Play(stateName, layer);
+        void Play(string stateName, int layer)
+        {
+            playing[Math.Max(0, layer)] = stateName;
+            playedAt[Math.Max(0, layer)] = Time.fixedTime;
+        }
     }
 
     /// <summary>The engine's log; here standard error, so it stays apart from the host's output.</summary>
     public static class Debug
     {
         public static void Log(object message) => Console.Error.WriteLine(message);
-        public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -9,6 +9,12 @@ using Xunit;
 
 namespace RandomSkills.Tests
 {
+    /// <summary>Fails a test whose run threw inside a game message (the engine logs it and goes on).</summary>
+    public abstract class StageTest : IDisposable
+    {
+        public void Dispose() => Assert.Empty(World.Errors);
+    }
+
     /// <summary>Loads the plug-in through the loader stand-in, with its own config folder.</summary>
     static class Host
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace RandomSkills.Tests
 {
-    public class LoadTests
+    public class LoadTests : StageTest
     {
         static SkillDef Named(SkillFamily family, string name) =>
             family.variants.Select(v => v.skillDef).Single(d => Language.GetString(d.skillNameToken) == name);

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace RandomSkills.Tests
 {
-    public class SplinterTests
+    public class SplinterTests : StageTest
     {
         [Fact]
         public void SplinterBoltFiresVolleysSpreadByTheTargetsMissingHealth()

@@ -37,7 +37,8 @@ namespace StandIn
                 new[] { "Secondary", "Laser Glaive|Huntress.HuntressWeapon.ThrowGlaive|t 7" },
                 new[] { "Utility", "Blink|Huntress.BlinkState|B 7", "Phase Blink|Huntress.MiniBlinkState|B 2" },
                 new[] { "Special", "Arrow Rain|Huntress.ArrowRain|B 12", "Ballista|Huntress.AimArrowSnipe|B 12" } },
-                extra = (b, m) => b.AddComponent<HuntressTracker>() },
+                // The glaive throw's clip releases the glaive (its "fire" curve) 40-50% into the throw.
+                extra = (b, m) => { b.AddComponent<HuntressTracker>(); m.GetComponent<Animator>().curves["ThrowGlaive"] = ("ThrowGlaive.fire", "ThrowGlaive.playbackRate", 0.4f, 0.5f); } },
             new BodyRow { name = "ToolbotBody", mdl = "mdlToolbot", prefix = "TOOLBOT", display = "MUL-T", hp = 200, dmg = 14, armor = 20,
                 children = "MuzzleNailgun MuzzleSpear MuzzleGrenade MuzzleBuzzsaw Head Chest", slots = new[] {
                 new[] { "Primary", "Auto-Nailgun|Toolbot.FireNailgun|w", "Rebar Puncher|Toolbot.FireSpear|w", "Scrap Launcher|Toolbot.FireGrenadeLauncher|w", "Power-Saw|Toolbot.FireBuzzsaw|w" },
@@ -56,14 +57,16 @@ namespace StandIn
                 new[] { "Primary", "Laser Sword|Merc.Weapon.GroundLight2|s3" },
                 new[] { "Secondary", "Whirlwind|Merc.WhirlwindGround|B 2.5", "Rising Thunder|Merc.Uppercut|B 2.5" },
                 new[] { "Utility", "Blinding Assault|Merc.Assaulter2|B 8", "Focused Assault|Merc.FocusedAssaultDash|B 8" },
-                new[] { "Special", "Eviscerate|Merc.EvisDash|B 6", "Slicing Winds|Merc.Weapon.ThrowEvisProjectile|6" } } },
+                new[] { "Special", "Eviscerate|Merc.EvisDash|B 6", "Slicing Winds|Merc.Weapon.ThrowEvisProjectile|6" } },
+                extra = (b, m) => b.GetComponent<CharacterBody>().baseJumpCount = 2 }, // the Mercenary double-jumps
             new BodyRow { name = "MageBody", mdl = "mdlMage", prefix = "MAGE", display = "Artificer", hp = 110, dmg = 12,
                 main = "Mage.MageCharacterMain", passive = "ENV Suit", children = "MuzzleLeft MuzzleRight JetOn Head Chest", slots = new[] {
                 new[] { "Primary", "Flame Bolt|Mage.Weapon.FireFireBolt|s2 1.3", "Plasma Bolt|Mage.Weapon.FireLightningBolt|s2 1.3" },
                 new[] { "Secondary", "Charged Nano-Bomb|Mage.Weapon.ChargeNovabomb|5", "Cast Nano-Spear|Mage.Weapon.ChargeIcebomb|5" },
                 new[] { "Utility", "Snapfreeze|Mage.Weapon.PrepWall|12" },
                 new[] { "Special", "Flamethrower|Mage.Weapon.Flamethrower|5", "Ion Surge|Mage.FlyUpState|B 8" } },
-                extra = (b, m) => m.GetComponent<ChildLocator>().FindChild("JetOn").gameObject.SetActive(false) },
+                extra = (b, m) => { m.GetComponent<ChildLocator>().FindChild("JetOn").gameObject.SetActive(false);
+                    foreach (string c in new[] { "Cast1Left", "Cast1Right" }) m.GetComponent<Animator>().curves[c] = ("FireGauntlet.fire", "FireGauntlet.playbackRate", 0.3f, 1f); } },
             new BodyRow { name = "TreebotBody", mdl = "mdlTreebot", prefix = "TREEBOT", display = "REX", hp = 200, dmg = 12, armor = 20,
                 children = "MuzzleSyringe MuzzleFlower Head Chest", slots = new[] {
                 new[] { "Primary", "DIRECTIVE: Inject|Treebot.Weapon.FireSyringe" },
@@ -130,7 +133,7 @@ namespace StandIn
 
         static readonly string[] AnimatorLayers = { "Base Layer", "Body", "Gesture, Additive", "Gesture, Override", "FullBody, Override",
             "Gesture Left, Additive", "Gesture Right, Additive", "Gesture Additive, Left", "Gesture Additive, Right",
-            "Gesture Left Cannon, Additive", "Gesture Right Cannon, Additive", "Gesture, Mouth", "Stance, Override", "Impact" };
+            "Gesture Left Cannon, Additive", "Gesture Right Cannon, Additive", "Gesture, Mouth", "Stance, Override", "Impact", "Body, SideWeapon" };
 
         static void DefineBodies()
         {
@@ -257,6 +260,7 @@ namespace StandIn
 
             // Hurt box and character model on the model.
             Transform hb = Child(model, "MainHurtBox", new Vector3(0f, capsule.height / 2f, 0f));
+            hb.gameObject.layer = LayerIndex.entityPrecise.intVal; // hurt boxes sit on the entityPrecise layer
             var hcol = hb.gameObject.AddComponent<CapsuleCollider>();
             hcol.radius = capsule.radius; hcol.height = capsule.height;
             var hurtBox = hb.gameObject.AddComponent<HurtBox>();

@@ -71,6 +71,17 @@ namespace StandIn
                 return m;
             });
 
+            // The Mercenary's default skin: its model's materials and sword light colours.
+            Add("skinMercDefault", () =>
+            {
+                var model = Load<GameObject>("MercBody").GetComponent<ModelLocator>().modelTransform.GetComponent<CharacterModel>();
+                var skin = ScriptableObject.CreateInstance<SkinDef>();
+                skin.rootObject = model.gameObject;
+                skin.rendererInfos = (CharacterModel.RendererInfo[])model.baseRendererInfos.Clone();
+                skin.lightReplacements = model.baseLightInfos.Select(l => new SkinDef.LightReplacement { light = l.light, color = l.defaultColor }).ToArray();
+                return skin;
+            });
+
             // MUL-T's stock nailgun def (the plug-in copies its stance, animation and crosshair).
             Add("ToolbotBodyFireNailgun", () =>
             {

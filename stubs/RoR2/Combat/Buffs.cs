@@ -38,7 +38,7 @@ namespace RoR2
     {
         public static class Buffs
         {
-            public static readonly BuffDef Overheat = BuffCatalog.Make("bdOverheat", canStack: true);
+            public static readonly BuffDef Overheat = BuffCatalog.Make("bdOverheat", canStack: true, isDebuff: true);
             public static readonly BuffDef HiddenInvincibility = BuffCatalog.Make("bdHiddenInvincibility");
             public static readonly BuffDef Cripple = BuffCatalog.Make("bdCripple", isDebuff: true);
             public static readonly BuffDef Slow50 = BuffCatalog.Make("bdSlow50", isDebuff: true);
@@ -121,7 +121,8 @@ namespace RoR2
                 if (s.ticks > 0) continue;
                 stacks.Remove(s);
                 CharacterBody body = GetComponent<CharacterBody>();
-                if (body) body.RemoveBuff(s.buff);
+                // The burn buff stays while any burn stack still runs.
+                if (body && !stacks.Exists(o => o.buff == s.buff)) body.RemoveBuff(s.buff);
             }
         }
     }

@@ -14,7 +14,9 @@ namespace RoR2
         public enum BodyFlags : uint { None = 0, IgnoreFallDamage = 1, SprintAnyDirection = 16 }
 
         public BodyFlags bodyFlags;
-        public bool isBoss, isChampion, isPlayerControlled;
+        public bool isChampion, isPlayerControlled;
+        // A body is a boss when its master is (the teleporter boss).
+        public bool isBoss => master && master.isBoss;
         public string baseNameToken;
         public Transform aimOriginTransform;
         public float baseMaxHealth = 100f, levelMaxHealth = 30f, baseRegen = 1f, levelRegen = 0.2f, baseMaxShield, levelMaxShield;
@@ -215,6 +217,7 @@ namespace RoR2
     public class CharacterMaster : MonoBehaviour
     {
         public GameObject bodyInstanceObject;
+        public bool isBoss;
         public Inventory inventory => GetComponent<Inventory>() ?? gameObject.AddComponent<Inventory>();
         public TeamIndex teamIndex => bodyInstanceObject && bodyInstanceObject.GetComponent<TeamComponent>() ? bodyInstanceObject.GetComponent<TeamComponent>().teamIndex : TeamIndex.None;
     }

@@ -105,7 +105,11 @@ namespace RoR2
             return true;
         }
 
-        public void AddOneStock() => stock = Mathf.Min(stock + 1, maxStock);
+        public void AddOneStock()
+        {
+            stock = Mathf.Min(stock + 1, maxStock);
+            StandIn.EventLog.Add("skill", $"{gameObject.name} {skillName}: one stock added ({stock} stock)");
+        }
 
         public void RunRecharge(float dt)
         {
