@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using UnityEngine;
 
 namespace BepInEx
@@ -15,11 +14,9 @@ namespace BepInEx
             var meta = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin))
                 ?? throw new InvalidOperationException(GetType().FullName + " has no BepInPlugin attribute");
             Config = new ConfigFile(Path.Combine(StandIn.PluginLoader.ConfigFolder, meta.GUID + ".cfg"), meta);
-            Logger = new ManualLogSource(meta.Name);
         }
 
         public ConfigFile Config { get; }
-        protected ManualLogSource Logger { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -5,11 +5,7 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        readonly string sourceName;
-
-        public ManualLogSource(string sourceName) => this.sourceName = sourceName;
-
-        void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{sourceName,10}] {data}");
+        void Log(string level, object data) => Console.WriteLine($"[{level,-7}] {data}");
         public void LogDebug(object data) => Log("Debug", data);
         public void LogError(object data) => Log("Error", data);
         public void LogFatal(object data) => Log("Fatal", data);

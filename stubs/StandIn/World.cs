@@ -24,7 +24,6 @@ namespace StandIn
         static readonly List<(Object obj, float due)> pending = new List<(Object, float)>();
 
         /// <summary>Every live scene (non-prefab) GameObject, active or not, in creation order.</summary>
-        public static IEnumerable<GameObject> AllObjects => objects.Where(g => !g.destroyed && !g.IsPrefab).ToList();
 
         /// <summary>Active scene GameObjects (T = GameObject) or components of type T on them.</summary>
         public static IEnumerable<T> FindAll<T>()

@@ -52,7 +52,6 @@ namespace RoR2
         public enum AimType { Standard, FirstPerson, Aura, Sprinting, OverTheShoulder }
 
         public CharacterCameraParams cameraParams;
-        public Transform cameraPivotTransform;
         public List<AimRequest> aimRequestStack = new List<AimRequest>();
         List<(int id, CameraParamsOverrideRequest request)> overrides = new List<(int, CameraParamsOverrideRequest)>();
         int nextId = 1;
@@ -85,7 +84,6 @@ namespace RoR2
         public struct CameraParamsOverrideHandle
         {
             internal int id;
-            public bool isValid => id != 0;
         }
 
         /// <summary>The parameters in effect: the highest-priority override, else the body's own.</summary>

@@ -29,7 +29,7 @@ namespace RoR2
     public class CharacterModel : MonoBehaviour
     {
         [Serializable]
-        public struct RendererInfo { public Renderer renderer; public Material defaultMaterial; public bool ignoreOverlays; }
+        public struct RendererInfo { public Renderer renderer; public Material defaultMaterial; }
 
         [Serializable]
         public struct LightInfo { public Light light; public Color defaultColor; }

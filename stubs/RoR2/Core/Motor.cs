@@ -162,7 +162,6 @@ namespace RoR2
             bool wasDown;
             public bool hasPressBeenClaimed;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
 
             public void PushState(bool newState)
             {

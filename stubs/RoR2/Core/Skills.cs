@@ -17,7 +17,7 @@ namespace RoR2
         public struct PassiveSkill
         {
             public bool enabled;
-            public string skillNameToken, skillDescriptionToken, keywordToken;
+            public string skillNameToken, skillDescriptionToken;
             public Sprite icon;
         }
     }
@@ -38,7 +38,6 @@ namespace RoR2
 
         public int maxStock => skillDef ? skillDef.baseMaxStock : 0;
         public float finalRechargeInterval => skillDef ? skillDef.baseRechargeInterval : 0f;
-        public float cooldownRemaining => stock >= maxStock ? 0f : finalRechargeInterval - rechargeStopwatch;
 
         public enum SkillOverridePriority { Default, Loadout, Upgrade, Contextual, Replacement, Network }
         readonly List<(object source, SkillDef def, SkillOverridePriority priority)> overrides = new List<(object, SkillDef, SkillOverridePriority)>();
