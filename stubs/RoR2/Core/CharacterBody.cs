@@ -147,6 +147,7 @@ namespace RoR2
             float slow = 0f;
             if (HasBuff(RoR2Content.Buffs.Slow50)) slow += 0.5f;
             if (HasBuff(RoR2Content.Buffs.Cripple)) { slow += 0.5f; armor -= 20f; }
+            if (HasBuff(RoR2Content.Buffs.Pulverized)) armor -= 20f;
             float baseSpeed = baseMoveSpeed + levelMoveSpeed * lvl;
             moveSpeed = baseSpeed / (1f + slow) * (isSprinting ? sprintingSpeedMultiplier : 1f);
             acceleration = baseMoveSpeed > 0f ? baseAcceleration * moveSpeed / baseMoveSpeed : baseAcceleration;
