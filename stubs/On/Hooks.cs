@@ -18,11 +18,6 @@ namespace StandIn
             EventLog.Add("hook", $"On.{name} hooked by {owner?.FullName} ({list.Count})");
         }
 
-        internal static void Remove<H>(List<H> list, H hook, string name) where H : Delegate
-        {
-            if (list.Remove(hook)) EventLog.Add("hook", $"On.{name} unhooked ({list.Count})");
-        }
-
         // Wraps the original in each hook in the order they were added: the last one runs first.
         internal static O Chain<O, H>(List<H> list, O original, Func<H, O, O> wrap)
         {
@@ -46,13 +41,13 @@ namespace On.RoR2
         public static event hook_Start Start
         {
             add => StandIn.Hooks.Add(start, value, "RoR2.CharacterBody.Start");
-            remove => StandIn.Hooks.Remove(start, value, "RoR2.CharacterBody.Start");
+            remove => start.Remove(value);
         }
 
         public static event hook_FixedUpdate FixedUpdate
         {
             add => StandIn.Hooks.Add(fixedUpdate, value, "RoR2.CharacterBody.FixedUpdate");
-            remove => StandIn.Hooks.Remove(fixedUpdate, value, "RoR2.CharacterBody.FixedUpdate");
+            remove => fixedUpdate.Remove(value);
         }
 
         internal static void Invoke_Start(global::RoR2.CharacterBody self, orig_Start original) =>
@@ -73,7 +68,7 @@ namespace On.RoR2
         public static event hook_SearchForTarget SearchForTarget
         {
             add => StandIn.Hooks.Add(searchForTarget, value, "RoR2.HuntressTracker.SearchForTarget");
-            remove => StandIn.Hooks.Remove(searchForTarget, value, "RoR2.HuntressTracker.SearchForTarget");
+            remove => searchForTarget.Remove(value);
         }
 
         internal static void Invoke_SearchForTarget(global::RoR2.HuntressTracker self, Ray aimRay, orig_SearchForTarget original) =>
@@ -91,7 +86,7 @@ namespace On.RoR2
         public static event hook_Apply Apply
         {
             add => StandIn.Hooks.Add(apply, value, "RoR2.SkinDef.Apply");
-            remove => StandIn.Hooks.Remove(apply, value, "RoR2.SkinDef.Apply");
+            remove => apply.Remove(value);
         }
 
         internal static void Invoke_Apply(global::RoR2.SkinDef self, GameObject modelObject, orig_Apply original) =>
@@ -109,7 +104,7 @@ namespace On.RoR2
         public static event hook_RequestAimType RequestAimType
         {
             add => StandIn.Hooks.Add(requestAimType, value, "RoR2.CameraTargetParams.RequestAimType");
-            remove => StandIn.Hooks.Remove(requestAimType, value, "RoR2.CameraTargetParams.RequestAimType");
+            remove => requestAimType.Remove(value);
         }
 
         internal static global::RoR2.CameraTargetParams.AimRequest Invoke_RequestAimType(global::RoR2.CameraTargetParams self, global::RoR2.CameraTargetParams.AimType aimType, orig_RequestAimType original) =>
@@ -130,7 +125,7 @@ namespace On.RoR2.Projectile
         public static event hook_FixedUpdate FixedUpdate
         {
             add => StandIn.Hooks.Add(fixedUpdate, value, "RoR2.Projectile.ProjectileImpactExplosion.FixedUpdate");
-            remove => StandIn.Hooks.Remove(fixedUpdate, value, "RoR2.Projectile.ProjectileImpactExplosion.FixedUpdate");
+            remove => fixedUpdate.Remove(value);
         }
 
         internal static void Invoke_FixedUpdate(global::RoR2.Projectile.ProjectileImpactExplosion self, orig_FixedUpdate original) =>

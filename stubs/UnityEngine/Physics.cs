@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine (the engine): physics of a flat world. The ground is the solid plane
-// y = 0 (layer World.GroundLayer); colliders are spheres, capsules (segment + radius) and boxes
-// (as spheres of their half-extent). Rigidbodies move by velocity under gravity and rest on the ground.
+// y = 0 (layer World.GroundLayer); colliders are spheres and capsules (segment + radius).
+// Rigidbodies move by velocity under gravity and rest on the ground.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -68,18 +68,6 @@ namespace UnityEngine
             Vector3 axis = (direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up) * Math.Max(0f, height / 2f - radius);
             a = transform.TransformPoint(center - axis);
             b = transform.TransformPoint(center + axis);
-        }
-    }
-
-    public class BoxCollider : Collider
-    {
-        public Vector3 size { get; set; } = Vector3.one;
-        public Vector3 center { get; set; }
-        internal override void Shape(out Vector3 a, out Vector3 b, out float r)
-        {
-            a = b = transform.TransformPoint(center);
-            Vector3 s = Vector3.Scale(size, transform.lossyScale);
-            r = Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))) / 2f;
         }
     }
 

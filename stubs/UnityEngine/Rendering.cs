@@ -88,7 +88,6 @@ namespace UnityEngine
         }
     }
 
-    public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
     public class LineRenderer : Renderer { }
 

@@ -14,7 +14,6 @@ namespace RandomSkills.Tests
     public class ArtiEngiRailerTests : StageTest
     {
         static string N(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
-        static LoggedEvent[] Log(string kind, string part) => EventLog.OfKind(kind).Where(e => e.text.Contains(part)).ToArray();
         static EntityStateMachine Machine(CharacterBody b, string name) => EntityStateMachine.FindByCustomName(b.gameObject, name);
 
         [Fact]

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using RoR2;
 using StandIn;
 using UnityEngine;
@@ -10,10 +9,6 @@ namespace RandomSkills.Tests
 {
     public class CommandoBanditCaptainTests : StageTest
     {
-        static LoggedEvent[] Log(string kind, string text) => EventLog.OfKind(kind).Where(e => e.text.Contains(text)).ToArray();
-        // The number after `key` in a log text, e.g. Num("bullet x1 dmg 4.8 ...", "dmg") = 4.8.
-        static float Num(LoggedEvent e, string key) =>
-            float.Parse(Regex.Match(e.text, Regex.Escape(key) + @" (-?[\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
         static bool Near(float a, float b) => System.Math.Abs(a - b) < 0.01f;
 
         [Fact]

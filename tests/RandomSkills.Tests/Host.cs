@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using RandomSkills;
 using StandIn;
 using Xunit;
@@ -13,6 +16,12 @@ namespace RandomSkills.Tests
     public abstract class StageTest : IDisposable
     {
         public void Dispose() => Assert.Empty(World.Errors);
+
+        protected static LoggedEvent[] Log(string kind, string text) => EventLog.OfKind(kind).Where(e => e.text.Contains(text)).ToArray();
+
+        // The number after `key` in a log text, e.g. Num("bullet x1 dmg 4.8 ...", "dmg") = 4.8.
+        protected static float Num(LoggedEvent e, string key) =>
+            float.Parse(Regex.Match(e.text, Regex.Escape(key) + @" (-?[\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
     }
 
     /// <summary>Loads the plug-in through the loader stand-in, with its own config folder.</summary>

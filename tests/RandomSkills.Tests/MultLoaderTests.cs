@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using EntityStates;
 using RandomSkills.MyEntityStates;
 using RoR2;
@@ -13,9 +12,6 @@ namespace RandomSkills.Tests
 {
     public class MultLoaderTests : StageTest
     {
-        static float Num(LoggedEvent e, string key) =>
-            float.Parse(Regex.Match(e.text, key + @" (-?[\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
-
         static LoggedEvent[] Attacks(string by, string kind) =>
             EventLog.OfKind("attack").Where(e => e.text.StartsWith(by + "(Clone) " + kind)).ToArray();
 
