@@ -150,7 +150,7 @@ namespace RandomSkills.Tests
         }
 
         [Fact]
-        public void LooksAtStartFollowThePrimaryAndTheSkinKeepsThem()
+        public void LooksAtStartFollowThePrimaryAndTheSkinAppliedAtSpawnKeepsThem()
         {
             Host.Load("[Zecret]\nWhite Merc = true\n");
             Color32 cyan = new Color32(0, 255, 255, 255), orange = new Color32(255, 128, 0, 255);
@@ -162,27 +162,24 @@ namespace RandomSkills.Tests
             Assert.Equal(new Vector3(1f, 0.5f, 0.9f), chest.GetChild(4).GetChild(0).localScale);
             Assert.Equal(new Vector3(0.5f, 0.5f, 0.5f), model.GetChild(7).GetChild(0).GetChild(0).localScale);
 
+            // The default skin, applied after the body's start, brings its cyan lights and sword
+            // material; the skin hook puts the Dragon's Tooth looks back.
             Stage.Spawn("MercBody", "Dragon's Tooth");
             Stage.Run(0.02f);
             model = Model(Stage.Player);
             CharacterModel cm = model.GetComponent<CharacterModel>();
             Assert.Equal(new Vector3(2f, 2f, 2f), model.GetChild(6).GetChild(0).GetChild(0).localScale);
-            for (int i = 0; i < 2; i++)
-            {
-                Assert.All(cm.baseLightInfos, l => Assert.Equal(orange, C(l.defaultColor)));
-                Assert.Equal(orange, C(model.GetComponent<ChildLocator>().FindChild("PreDashEffect").GetChild(1).GetComponent<Light>().color));
-                Assert.Equal("matMagmaWorm", cm.baseRendererInfos[1].defaultMaterial.name);
-                Assert.Equal("matMercWhite", cm.baseRendererInfos[0].defaultMaterial.name);
-                Assert.Equal(1, cm.baseRendererInfos[0].defaultMaterial.mainTexture.width);  // the embedded image
-                // The default skin brings its cyan lights and sword material; the hook keeps the looks.
-                StandIn.Assets.Load<SkinDef>("RoR2/Base/Merc/skinMercDefault.asset").Apply(model.gameObject);
-            }
+            Assert.All(cm.baseLightInfos, l => Assert.Equal(orange, C(l.defaultColor)));
+            Assert.Equal(orange, C(model.GetComponent<ChildLocator>().FindChild("PreDashEffect").GetChild(1).GetComponent<Light>().color));
+            Assert.Equal(1, cm.baseRendererInfos[0].defaultMaterial.mainTexture.width);  // the embedded image
+            Assert.EndsWith("skin skinMercDefault: materials matMercWhite, matMagmaWorm; lights (255, 128, 0), (255, 128, 0)", Log("skin").Last());
 
             Stage.Spawn("MercBody");
             Stage.Run(0.02f);
             model = Model(Stage.Player);
             Assert.All(model.GetComponent<CharacterModel>().baseLightInfos, l => Assert.Equal(cyan, C(l.defaultColor)));
             Assert.Equal(Vector3.one, Chest(model).GetChild(4).GetChild(0).localScale);
+            Assert.EndsWith("lights (0, 255, 255), (0, 255, 255)", Log("skin").Last());
         }
 
         [Fact]

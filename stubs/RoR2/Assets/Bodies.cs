@@ -58,7 +58,7 @@ namespace StandIn
                 new[] { "Secondary", "Whirlwind|Merc.WhirlwindGround|B 2.5", "Rising Thunder|Merc.Uppercut|B 2.5" },
                 new[] { "Utility", "Blinding Assault|Merc.Assaulter2|B 8", "Focused Assault|Merc.FocusedAssaultDash|B 8" },
                 new[] { "Special", "Eviscerate|Merc.EvisDash|B 6", "Slicing Winds|Merc.Weapon.ThrowEvisProjectile|6" } },
-                extra = (b, m) => b.GetComponent<CharacterBody>().baseJumpCount = 2 }, // the Mercenary double-jumps
+                extra = MercSkin },
             new BodyRow { name = "MageBody", mdl = "mdlMage", prefix = "MAGE", display = "Artificer", hp = 110, dmg = 12,
                 main = "Mage.MageCharacterMain", passive = "ENV Suit", children = "MuzzleLeft MuzzleRight JetOn Head Chest", slots = new[] {
                 new[] { "Primary", "Flame Bolt|Mage.Weapon.FireFireBolt|s2 1.3", "Plasma Bolt|Mage.Weapon.FireLightningBolt|s2 1.3" },
@@ -384,6 +384,20 @@ namespace StandIn
                 l.color = Color.cyan;
                 lights.Add(new CharacterModel.LightInfo { light = l, defaultColor = l.color });
             }
+        }
+
+        // The Mercenary double-jumps, and its model applies its default skin (the model's own
+        // materials and sword light colours) at spawn.
+        static void MercSkin(GameObject body, Transform model)
+        {
+            body.GetComponent<CharacterBody>().baseJumpCount = 2;
+            var cm = model.GetComponent<CharacterModel>();
+            var skin = ScriptableObject.CreateInstance<SkinDef>();
+            skin.name = "skinMercDefault";
+            skin.rootObject = model.gameObject;
+            skin.rendererInfos = (CharacterModel.RendererInfo[])cm.baseRendererInfos.Clone();
+            skin.lightReplacements = cm.baseLightInfos.Select(l => new SkinDef.LightReplacement { light = l.light, color = l.defaultColor }).ToArray();
+            model.gameObject.AddComponent<ModelSkinController>().skins = new[] { skin };
         }
 
         // Engineer: three SprintEffectControllers on the model (the game's jetpack flames), each

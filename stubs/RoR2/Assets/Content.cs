@@ -1,7 +1,6 @@
 // Stand-in for the game's content (host data): the effect, projectile, material, skill-def and
 // other assets the game's states and the plug-in load by key.
 using System;
-using System.Linq;
 using RoR2;
 using RoR2.Projectile;
 using RoR2.Skills;
@@ -71,16 +70,8 @@ namespace StandIn
                 return m;
             });
 
-            // The Mercenary's default skin: its model's materials and sword light colours.
-            Add("skinMercDefault", () =>
-            {
-                var model = Load<GameObject>("MercBody").GetComponent<ModelLocator>().modelTransform.GetComponent<CharacterModel>();
-                var skin = ScriptableObject.CreateInstance<SkinDef>();
-                skin.rootObject = model.gameObject;
-                skin.rendererInfos = (CharacterModel.RendererInfo[])model.baseRendererInfos.Clone();
-                skin.lightReplacements = model.baseLightInfos.Select(l => new SkinDef.LightReplacement { light = l.light, color = l.defaultColor }).ToArray();
-                return skin;
-            });
+            // The Mercenary's default skin, which its model applies at spawn.
+            Add("skinMercDefault", () => Load<GameObject>("MercBody").GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>().skins[0]);
 
             // MUL-T's stock nailgun def (the plug-in copies its stance, animation and crosshair).
             Add("ToolbotBodyFireNailgun", () =>

@@ -1,9 +1,11 @@
 // Stand-in for the game (RoR2): a body's model and what hangs off it. The character model pushes its
 // renderer infos' default materials and its light infos' colours onto the renderers and lights each
-// frame; skins replace those defaults (SkinDef.Apply runs through the On.RoR2.SkinDef hook); the child
-// locator finds named model children. Also language tokens and the loadout's viewables nodes.
+// frame; skins replace those defaults (SkinDef.Apply runs through the On.RoR2.SkinDef hook), and the
+// model's skin controller applies its skin when the body spawns; the child locator finds named model
+// children. Also language tokens and the loadout's viewables nodes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using RoR2;
 using UnityEngine;
 
@@ -63,7 +65,17 @@ namespace RoR2
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
         public LightReplacement[] lightReplacements = new LightReplacement[0];
 
-        public void Apply(GameObject modelObject) => On.RoR2.SkinDef.Invoke_Apply(this, modelObject, (self, model) => self.OrigApply(model));
+        /// <summary>Applies the skin through the hooks, then logs what the model shows: its renderers'
+        /// materials and its lights' colours.</summary>
+        public void Apply(GameObject modelObject)
+        {
+            On.RoR2.SkinDef.Invoke_Apply(this, modelObject, (self, model) => self.OrigApply(model));
+            CharacterModel shown = modelObject.GetComponent<CharacterModel>();
+            if (!shown) return;
+            StandIn.EventLog.Add("skin", $"{modelObject.name} skin {name}: materials " +
+                string.Join(", ", shown.baseRendererInfos.Select(i => i.defaultMaterial ? i.defaultMaterial.name : "none")) + "; lights " +
+                string.Join(", ", shown.baseLightInfos.Select(i => { Color32 c = i.defaultColor; return $"({c.r}, {c.g}, {c.b})"; })));
+        }
 
         void OrigApply(GameObject modelObject)
         {
@@ -83,7 +95,6 @@ namespace RoR2
                 for (int i = 0; i < model.baseLightInfos.Length; i++)
                     if (light && model.baseLightInfos[i].light == light) model.baseLightInfos[i].defaultColor = replacement.color;
             }
-            StandIn.EventLog.Add("anim", $"{modelObject.name} skin {name} applied");
         }
 
         // The same transform (by child indices below rootObject) in another instance of the model.
@@ -103,6 +114,17 @@ namespace RoR2
                 result = result.GetChild(i);
             }
             return result;
+        }
+    }
+
+    /// <summary>On a model: applies its first skin when the body spawns (after the body's Start).</summary>
+    public class ModelSkinController : MonoBehaviour
+    {
+        public SkinDef[] skins = new SkinDef[0];
+
+        void Start()
+        {
+            if (skins.Length > 0) skins[0].Apply(gameObject);
         }
     }
 
