@@ -70,9 +70,6 @@ namespace StandIn
                 return m;
             });
 
-            // The Mercenary's default skin, which its model applies at spawn.
-            Add("skinMercDefault", () => Load<GameObject>("MercBody").GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>().skins[0]);
-
             // MUL-T's stock nailgun def (the plug-in copies its stance, animation and crosshair).
             Add("ToolbotBodyFireNailgun", () =>
             {
