@@ -492,6 +492,10 @@ namespace RandomSkills
                 texture2.name = "texMercWhiteSwordDiffuse";
                 matSword.mainTexture = texture2;
             }
+            // The sword material above, and an own copy of the magma worm one for Dragon's Tooth:
+            // each Merc start gives its sword one of the two, so no shared asset is recoloured.
+            Material mercSword = matSword;
+            Material dragonSword = UnityEngine.Object.Instantiate<Material>(Addressables.LoadAssetAsync<Material>("RoR2/Base/MagmaWorm/matMagmaWorm.mat").WaitForCompletion());
 
             // This runs after the original Start, so the loadout is already applied when the sword
             // and arm changes below read the chosen primary.
@@ -503,9 +507,9 @@ namespace RandomSkills
                     var gameObject = self.gameObject.GetComponent<ModelLocator>().modelTransform.gameObject;
                     if (gameObject.name.StartsWith("mdlMerc"))
                     {
-                        // A new sword material is made for each Merc that starts, and it replaces
-                        // the shared static. Hooks that run later use the most recent one.
-                        matSword = UnityEngine.Object.Instantiate<Material>(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/MercBody").transform.GetChild(0).GetChild(0).GetChild(2).gameObject.GetComponent<SkinnedMeshRenderer>().material);
+                        // Each Merc that starts sets the shared static back to the sword made
+                        // above. Hooks that run later use the most recent one.
+                        matSword = mercSword;
                         if (gameObject)
                         {
                             CharacterModel characterModel = gameObject.GetComponent<CharacterModel>();
@@ -585,12 +589,11 @@ namespace RandomSkills
                                                                                         else if (Dragon)
                                                                                         {
                                                                                             swordColor = new Color32(255, 128, 0, 255);
-                                                                                            // The tint goes on the current sword material. The
-                                                                                            // material is then swapped for the magma worm one,
-                                                                                            // which the later SetColor and renderer assignment
-                                                                                            // use.
+                                                                                            // The sword takes the copy of the magma worm
+                                                                                            // material, tinted orange, which the renderer
+                                                                                            // assignment below uses.
+                                                                                            matSword = dragonSword;
                                                                                             matSword.SetColor("_EmColor", swordColor);
-                                                                                            matSword = Addressables.LoadAssetAsync<Material>("RoR2/Base/MagmaWorm/matMagmaWorm.mat").WaitForCompletion();
                                                                                             armL.localScale = new Vector3(3f, Main.ToothRange.Value, 3f);
                                                                                             armR.localScale = new Vector3(3f, Main.ToothRange.Value, 3f);
                                                                                             sword.localScale = new Vector3(1f, 3f, 1.1f);
@@ -631,10 +634,9 @@ namespace RandomSkills
                                                                                         preDash.GetChild(1).GetComponent<Light>().color = swordColor;
                                                                                         preDash.GetChild(2).GetComponent<ParticleSystem>().startColor = swordColor;
                                                                                         preDash.GetChild(3).GetComponent<ParticleSystem>().startColor = swordColor;
-                                                                                        // This final emission colour goes on whichever
-                                                                                        // material matSword now points to, including the
-                                                                                        // magma worm material in the Dragon case.
-                                                                                        matSword.SetColor("_EmColor", new Color32(0, 128, 255, 255));
+                                                                                        // Any other sword glows this blue; the Dragon's
+                                                                                        // Tooth one keeps its orange tint.
+                                                                                        if (!Dragon) matSword.SetColor("_EmColor", new Color32(0, 128, 255, 255));
                                                                                     }
                                                                                 }
                                                                             }
@@ -1567,6 +1569,9 @@ namespace RandomSkills
 
         private static void AddRonket()
         {
+            // Ronket fires its own copy of the monster fireball, added to the game's projectiles.
+            MyEntityStates.Ronket.projectilePrefab = PrefabAPI.InstantiateClone(EntityStates.LemurianBruiserMonster.FireMegaFireball.projectilePrefab, "RonketProjectile");
+            ContentAddition.AddProjectile(MyEntityStates.Ronket.projectilePrefab);
             QuickSkillDef Ronket = new QuickSkillDef
             {
                 character = Mando,
@@ -1887,7 +1892,8 @@ namespace RandomSkills
             skillDef.keywordTokens = keyWords;
             skillDef.icon = CreateSprite(rByte);
             skillDef.skillName = name;
-            skillDef.skillNameToken = desc;
+            skillDef.skillNameToken = name;
+            skillDef.skillDescriptionToken = desc;
             return skillDef;
         }
 

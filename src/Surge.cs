@@ -76,9 +76,9 @@ namespace RandomSkills
 		}
 		public override void FixedUpdate() {
 			this.timer += Time.fixedDeltaTime;
-			// Tries to fire at most every 0.4 seconds; the timer resets only when a target is
-			// found, so it retries every tick until one is.
-			bool flag = this.timer > 0.4;
+			// The authority tries to fire at most every 0.4 seconds; the timer resets only when a
+			// target is found, so it retries every tick until one is.
+			bool flag = this.timer > 0.4 && base.isAuthority;
 			if (flag) {
 				LightningOrb lightningOrb = new LightningOrb();
 				lightningOrb.origin = base.characterBody.corePosition;

@@ -20,6 +20,8 @@ namespace RandomSkills
 			this.characterMotor = base.gameObject.GetComponent<CharacterMotor>();
 			this.characterBody = base.gameObject.GetComponent<CharacterBody>();
 			if (this.characterBody) {
+				this.ignoredFallDamage = (this.characterBody.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
+				this.hadGodMode = this.characterBody.healthComponent.godMode;
 				this.characterBody.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
 				this.characterBody.healthComponent.godMode = true;
 			}
@@ -31,10 +33,9 @@ namespace RandomSkills
 			}
 			if (this.characterBody) {
 				CharacterBody characterBody = this.characterBody;
-				// Subtracting the flag assumes it was set in OnEnable; if it was already set
-				// before, removal still clears it.
-				characterBody.bodyFlags -= CharacterBody.BodyFlags.IgnoreFallDamage;
-				this.characterBody.healthComponent.godMode = false;
+				// The flag and god mode go back to what the body had before OnEnable.
+				if (!this.ignoredFallDamage) characterBody.bodyFlags -= CharacterBody.BodyFlags.IgnoreFallDamage;
+				this.characterBody.healthComponent.godMode = this.hadGodMode;
 			}
 		}
 		private void FixedUpdate() {
@@ -51,5 +52,7 @@ namespace RandomSkills
 		private CharacterBody characterBody;
 		private Rigidbody rigidbody;
 		private RigidbodyMotor rigidMotor;
+		private bool ignoredFallDamage;
+		private bool hadGodMode;
     }
 }

@@ -16,6 +16,8 @@ namespace RandomSkills
 			this.characterBody = base.gameObject.GetComponent<CharacterBody>();
 			if (this.characterBody) {
 				CharacterBody characterBody = this.characterBody;
+				this.ignoredFallDamage = (characterBody.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
+				this.hadGodMode = this.characterBody.healthComponent.godMode;
 				characterBody.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
 				this.characterBody.healthComponent.godMode = true;
 			}
@@ -23,8 +25,9 @@ namespace RandomSkills
 		private void OnDisable() {
 			if (this.characterBody) {
 				CharacterBody characterBody = this.characterBody;
-				characterBody.bodyFlags -= CharacterBody.BodyFlags.IgnoreFallDamage;
-				this.characterBody.healthComponent.godMode = false;
+				// The flag and god mode go back to what the body had before OnEnable.
+				if (!this.ignoredFallDamage) characterBody.bodyFlags -= CharacterBody.BodyFlags.IgnoreFallDamage;
+				this.characterBody.healthComponent.godMode = this.hadGodMode;
 			}
 		}
 		private void FixedUpdate() {
@@ -34,7 +37,8 @@ namespace RandomSkills
 			// 0.07 seconds.
 			if (this.timer > 0.07) {
 				this.timer = 0f;
-				if (this.owner) {
+				// Every peer runs this component; only the server fires the blasts.
+				if (this.owner && NetworkServer.active) {
 					BlastAttack blastAttack = new BlastAttack {
 						radius = this.characterBody.radius + 8f,
 						procCoefficient = 1f,
@@ -65,5 +69,7 @@ namespace RandomSkills
 		private float fixedAge = 0f;
 		private CharacterBody characterBody;
 		private Rigidbody rigidbody;
+		private bool ignoredFallDamage;
+		private bool hadGodMode;
 	}
 }

@@ -31,21 +31,24 @@ namespace RandomSkills.MyEntityStates
                     rotation = Quaternion.Euler(90 + UnityEngine.Random.RandomRangeInt(-90, 90), UnityEngine.Random.RandomRangeInt(-90, 90), UnityEngine.Random.RandomRangeInt(-90, 90))
                 }, true);
             }
-            // The blast is fired on every instance that runs OnEnter, not only the authority, and
-            // NeverHitSelf keeps it from hurting the caster.
-            new BlastAttack()
+            // Only the authority fires the blast, so it hits once however many peers run this
+            // state; NeverHitSelf keeps it from hurting the caster.
+            if (base.isAuthority)
             {
-                attacker = base.characterBody.gameObject,
-                baseDamage = base.characterBody.damage * Main.PhaserDamage.Value,
-                crit = RollCrit(),
-                damageType = RoR2.DamageType.BypassOneShotProtection,
-                falloffModel = BlastAttack.FalloffModel.None,
-                procCoefficient = 1f,
-                radius = 10,
-                position = base.characterBody.corePosition + GetAimRay().direction * 2f,
-                attackerFiltering = AttackerFiltering.NeverHitSelf,
-                teamIndex = characterBody.teamComponent.teamIndex
-            }.Fire();
+                new BlastAttack()
+                {
+                    attacker = base.characterBody.gameObject,
+                    baseDamage = base.characterBody.damage * Main.PhaserDamage.Value,
+                    crit = RollCrit(),
+                    damageType = RoR2.DamageType.BypassOneShotProtection,
+                    falloffModel = BlastAttack.FalloffModel.None,
+                    procCoefficient = 1f,
+                    radius = 10,
+                    position = base.characterBody.corePosition + GetAimRay().direction * 2f,
+                    attackerFiltering = AttackerFiltering.NeverHitSelf,
+                    teamIndex = characterBody.teamComponent.teamIndex
+                }.Fire();
+            }
         }
         public override void FixedUpdate()
         {

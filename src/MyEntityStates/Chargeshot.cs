@@ -188,10 +188,14 @@ namespace RandomSkills.MyEntityStates
                 }
             }
             // Releasing before full charge leaves hasCharged false, so the big shot does not fire
-            // for this press.
+            // for this press, and the state ends once the current small shot's interval is up.
             if(!inputBank.skill1.down && hasCharged)
             {
                 FireBullet2();
+                outer.SetNextStateToMain();
+            }
+            else if (!inputBank.skill1.down && fixedAge >= duration)
+            {
                 outer.SetNextStateToMain();
             }
         }

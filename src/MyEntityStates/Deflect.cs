@@ -27,23 +27,23 @@ namespace RandomSkills.MyEntityStates
         public override void OnEnter()
         {
             animator = GetModelAnimator();
-            // Attack speed shortens the window: 0.5 s at 2x attack speed becomes 0.25 s.
-            duration = baseDuration / attackSpeedStat;
 
             base.OnEnter();
+            // Attack speed shortens the window: 0.5 s at 2x attack speed becomes 0.25 s.
+            duration = baseDuration / attackSpeedStat;
             if (NetworkServer.active)
             {
                 // Buffs can only be changed on the server; OnExit removes this buff under the same
                 // check.
                 base.characterBody.AddBuff(RoR2Content.Buffs.HiddenInvincibility);
-                bool isMoving = animator.GetBool("isMoving");
-                bool isGrounded = animator.GetBool("isGrounded");
-                if (!isMoving && isGrounded) PlayCrossfade("FullBody, Override", "GroundLight3", "GroundLight.playbackRate", duration, 0.05f);
-                else
-                {
-                    PlayCrossfade("Gesture, Additive", "GroundLight3", "GroundLight.playbackRate", duration, 0.05f);
-                    PlayCrossfade("Gesture, Override", "GroundLight3", "GroundLight.playbackRate", duration, 0.05f);
-                }
+            }
+            bool isMoving = animator.GetBool("isMoving");
+            bool isGrounded = animator.GetBool("isGrounded");
+            if (!isMoving && isGrounded) PlayCrossfade("FullBody, Override", "GroundLight3", "GroundLight.playbackRate", duration, 0.05f);
+            else
+            {
+                PlayCrossfade("Gesture, Additive", "GroundLight3", "GroundLight.playbackRate", duration, 0.05f);
+                PlayCrossfade("Gesture, Override", "GroundLight3", "GroundLight.playbackRate", duration, 0.05f);
             }
         }
 
@@ -74,7 +74,7 @@ namespace RandomSkills.MyEntityStates
                     projectileController.teamFilter.teamIndex = characterBody.master.teamIndex;
                     EffectManager.SpawnEffect(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Merc/ImpactMercAssaulter.prefab").WaitForCompletion(), new EffectData
                     {
-                        origin = projectileController.rigidbody.position
+                        origin = projectileController.transform.position
                     }, true);
                 }
 

@@ -71,9 +71,8 @@ namespace RandomSkills.MyEntityStates
                     this.hasFired = true;
                     break;
             }
-            // For example, a base of 0.4 s at attack speed 2 gives 0.2 s.
-            this.duration = this.baseDuration / this.attackSpeedStat;
-            if (this.isComboFinisher)
+            // Only the authority fires the fists.
+            if (this.isComboFinisher && base.isAuthority)
             {
                 // The loop starts at 1, so an EyeFistCount of 5 makes 4 fists at 5, 10, 15 and 20
                 // units along the aim direction. Their fuses of 0.15, 0.3, 0.45 and 0.6 s make
@@ -102,6 +101,8 @@ namespace RandomSkills.MyEntityStates
                 }
             }
             base.OnEnter();
+            // For example, a base of 0.4 s at attack speed 2 gives 0.2 s.
+            this.duration = this.baseDuration / this.attackSpeedStat;
             this.PlayAnimation();
             // This turns the body to face the aim direction so the attack matches the crosshair.
             base.characterDirection.forward = base.GetAimRay().direction;
@@ -206,20 +207,23 @@ namespace RandomSkills.MyEntityStates
                     vector = raycastHit.point;
                 }
             }
-            // This is a small 2 unit blast with no falloff. Both forces are small fractions of
-            // FireLaser.force.
-            new BlastAttack
+            // This is a small 2 unit blast with no falloff, fired by the authority only. Both
+            // forces are small fractions of FireLaser.force.
+            if (base.isAuthority)
             {
-                attacker = base.gameObject,
-                inflictor = base.gameObject,
-                teamIndex = TeamComponent.GetObjectTeam(base.gameObject),
-                baseDamage = this.damageStat * Main.EyeLaserDamage.Value,
-                baseForce = FireLaser.force * 0.02f,
-                position = vector,
-                radius = 2f,
-                falloffModel = BlastAttack.FalloffModel.None,
-                bonusForce = FireLaser.force * 0.01f * aimRay.direction
-            }.Fire();
+                new BlastAttack
+                {
+                    attacker = base.gameObject,
+                    inflictor = base.gameObject,
+                    teamIndex = TeamComponent.GetObjectTeam(base.gameObject),
+                    baseDamage = this.damageStat * Main.EyeLaserDamage.Value,
+                    baseForce = FireLaser.force * 0.02f,
+                    position = vector,
+                    radius = 2f,
+                    falloffModel = BlastAttack.FalloffModel.None,
+                    bonusForce = FireLaser.force * 0.01f * aimRay.direction
+                }.Fire();
+            }
             GameObject tracerEffectPrefab = FireLaser.tracerEffectPrefab;
             if (FireLaser.tracerEffectPrefab)
             {

@@ -66,9 +66,8 @@ namespace RandomSkills.MyEntityStates
             length3 = length2.GetChild(0);
             length4 = length3.GetChild(0);
 
-            // isComboFinisher is true only when step is 4, which the switch above never sets up,
-            // so the ground strikes only run if the skill def allows a fifth step.
-            if (isComboFinisher)
+            // Step 2, the finisher, also sends ground strikes out; only the authority fires them.
+            if (isComboFinisher && base.isAuthority)
             {
                 // Seven strikes along the aim direction, 5 units apart (5 to 35 units out). Each
                 // is dropped onto the ground below by a downward raycast starting 1 unit up.
@@ -83,7 +82,7 @@ namespace RandomSkills.MyEntityStates
                         fireProjectileInfo.position = position;
                         fireProjectileInfo.rotation = Quaternion.identity;
                         fireProjectileInfo.owner = base.gameObject;
-                        fireProjectileInfo.damage = this.damageStat * 2f;
+                        fireProjectileInfo.damage = base.characterBody.damage * 2f;
                         fireProjectileInfo.force = 100f;
                         fireProjectileInfo.crit = base.characterBody.RollCrit();
                         // Fuses are staggered at 0.15 s per step (0.15 s up to 1.05 s), so the
@@ -242,7 +241,7 @@ namespace RandomSkills.MyEntityStates
         {
             get
             {
-                return this.step == 4;
+                return this.step == 2;
             }
         }
 

@@ -92,6 +92,8 @@ namespace RandomSkills.MyEntityStates
         }
         private void DoASpin()
         {
+            // Only the authority spins out the transmitted slashes and the blast.
+            if (!base.isAuthority) return;
             // The yaw of maxSpin * 36 turns each successive slash 36 degrees, so ten spins make a
             // full circle.
             EffectManager.SpawnEffect(Resources.Load<GameObject>("prefabs/effects/MercSwordSlashWhirlwind"), new EffectData

@@ -20,14 +20,11 @@ namespace RandomSkills.MyEntityStates
 
         public override void OnEnter()
         {
+            base.OnEnter();
             // For example, at attack speed 2 the swing lasts 0.25 s.
             this.duration = this.baseDuration / this.attackSpeedStat;
-            base.OnEnter();
-            if (NetworkServer.active)
-            {
-                base.PlayCrossfade("Gesture, Additive", "SwingFistRight", "SwingFist.playbackRate", duration, 0.1f);
-                base.PlayCrossfade("Gesture, Override", "SwingFistRight", "SwingFist.playbackRate", this.duration, 0.1f);
-            }
+            base.PlayCrossfade("Gesture, Additive", "SwingFistRight", "SwingFist.playbackRate", duration, 0.1f);
+            base.PlayCrossfade("Gesture, Override", "SwingFistRight", "SwingFist.playbackRate", this.duration, 0.1f);
             Util.PlaySound("Play_loader_m1_swing", base.gameObject);
         }
 
@@ -76,6 +73,7 @@ namespace RandomSkills.MyEntityStates
                 {
                     LoaderThrow thrown = new LoaderThrow();
                     thrown.baby = baby;
+                    baby = null;
                     outer.SetNextState(thrown);
                 }
                 else
@@ -87,6 +85,13 @@ namespace RandomSkills.MyEntityStates
         }
         public override void OnExit()
         {
+            // An enemy still held here was not handed to LoaderThrow: the grab was cut short.
+            if (baby)
+            {
+                baby.transform.parent = null;
+                baby.GetComponent<isBaby>().enabled = false;
+                Destroy(baby.GetComponent<isBaby>());
+            }
         }
         public override InterruptPriority GetMinimumInterruptPriority()
         {

@@ -18,14 +18,11 @@ namespace RandomSkills.MyEntityStates
 
         public override void OnEnter()
         {
+            base.OnEnter();
             // For example, at attack speed 2 the throw lasts 0.25 s.
             this.duration = this.baseDuration / this.attackSpeedStat;
-            base.OnEnter();
-            if (NetworkServer.active)
-            {
-                base.PlayCrossfade("Gesture, Additive", "SwingFistRight", "SwingFist.playbackRate", duration, 0.1f);
-                base.PlayCrossfade("Gesture, Override", "SwingFistRight", "SwingFist.playbackRate", this.duration, 0.1f);
-            }
+            base.PlayCrossfade("Gesture, Additive", "SwingFistRight", "SwingFist.playbackRate", duration, 0.1f);
+            base.PlayCrossfade("Gesture, Override", "SwingFistRight", "SwingFist.playbackRate", this.duration, 0.1f);
             Util.PlaySound("Play_loader_m1_swing", base.gameObject);
             if (baby)
             {
@@ -43,16 +40,16 @@ namespace RandomSkills.MyEntityStates
                     CharacterMotor motor = baby.GetComponent<CharacterMotor>();
                     if (motor)
                     {
-                        // Mass comes from this state's own rigidbody. For mass 100 the factor is 1
+                        // Mass comes from the thrown body's motor. For mass 100 the factor is 1
                         // - 1/2 = 0.5; for mass 50 it is 0.
-                        motor.velocity = base.GetAimRay().direction * Main.ThrowSpeed.Value *  (1 - (1/(this.rigidbody.mass /50)));
+                        motor.velocity = base.GetAimRay().direction * Main.ThrowSpeed.Value *  (1 - (1/(motor.mass /50)));
                     }
                     RigidbodyMotor rigidbodyMotor = baby.GetComponent<RigidbodyMotor>();
                     if (rigidbodyMotor)
                     {
                         // Half speed plus half scaled by 100/mass. Mass 100 gives full ThrowSpeed,
                         // and mass 200 gives 0.75 of it.
-                        rigidbodyMotor.rigid.velocity = base.GetAimRay().direction * (Main.ThrowSpeed.Value/2 + (Main.ThrowSpeed.Value / 2) * (1 / (this.rigidbody.mass / 100)));
+                        rigidbodyMotor.rigid.velocity = base.GetAimRay().direction * (Main.ThrowSpeed.Value/2 + (Main.ThrowSpeed.Value / 2) * (1 / (rigidbodyMotor.rigid.mass / 100)));
                     }
                 }
                 else

@@ -5,6 +5,7 @@ using EntityStates;
 using EntityStates.Toolbot;
 
 using UnityEngine.AddressableAssets;
+using UnityEngine.Networking;
 
 namespace RandomSkills.MyEntityStates
 {
@@ -34,25 +35,30 @@ namespace RandomSkills.MyEntityStates
                 scale = this.charge * 20f
             }, false);
 
-            new BlastAttack
+            if (base.isAuthority)
             {
-                // Damage, force and visual scale grow linearly with charge, which caps at about 1
-                // after one second of holding; radius never drops below 10.
-                baseDamage = base.characterBody.damage * 2f * this.charge,
-                radius = Mathf.Max(10,this.charge * 20f),
-                baseForce = this.charge * 3000f,
-                bonusForce = Vector3.up * 1000 * this.charge,
-                position = this.aimRay.origin,
-                attacker = base.gameObject,
-                procCoefficient = 1f,
-                damageType = (DamageType.Stun1s | DamageType.IgniteOnHit),
-                teamIndex = base.characterBody.teamComponent.teamIndex,
-                inflictor = base.gameObject,
-                attackerFiltering = AttackerFiltering.NeverHitSelf
-            }.Fire();
+                new BlastAttack
+                {
+                    // Damage, force and visual scale grow linearly with charge, which caps at
+                    // about 1 after one second of holding; radius never drops below 10.
+                    baseDamage = base.characterBody.damage * 2f * this.charge,
+                    radius = Mathf.Max(10,this.charge * 20f),
+                    baseForce = this.charge * 3000f,
+                    bonusForce = Vector3.up * 1000 * this.charge,
+                    position = this.aimRay.origin,
+                    attacker = base.gameObject,
+                    procCoefficient = 1f,
+                    damageType = (DamageType.Stun1s | DamageType.IgniteOnHit),
+                    teamIndex = base.characterBody.teamComponent.teamIndex,
+                    inflictor = base.gameObject,
+                    attackerFiltering = AttackerFiltering.NeverHitSelf
+                }.Fire();
+            }
 
+            if (NetworkServer.active)
             {
-                // Cleansing runs after the blast, on the caster only, every time the blast fires.
+                // Cleansing changes buffs, so the server runs it, after the blast, on the caster
+                // only, every time the state exits.
                 Util.CleanseBody(base.characterBody, true, false, true, true, true, true);
             }
         }

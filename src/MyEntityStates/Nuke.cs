@@ -41,7 +41,10 @@ namespace RandomSkills.MyEntityStates
             // Zero lifetime after impact makes the grenade explode on contact.
             prefab.GetComponent<ProjectileImpactExplosion>().lifetimeAfterImpact = 0;
             prefab.GetComponent<ProjectileImpactExplosion>().blastRadius = 30;
-            ProjectileManager.instance.FireProjectile(prefab, aimRay.origin, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat*30, EntityStates.LemurianBruiserMonster.FireMegaFireball.force, Util.CheckRoll(critStat, base.characterBody.master), DamageColorIndex.Default, null, 30f);
+            if (base.isAuthority)
+            {
+                ProjectileManager.instance.FireProjectile(prefab, aimRay.origin, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat*30, EntityStates.LemurianBruiserMonster.FireMegaFireball.force, Util.CheckRoll(critStat, base.characterBody.master), DamageColorIndex.Default, null, 30f);
+            }
         }
         public override void FixedUpdate()
         {

@@ -33,7 +33,10 @@ namespace RandomSkills.MyEntityStates
             // already present.
             prefab.GetComponent<ProjectileDamage>().damageType |= DamageType.IgniteOnHit;
             // Speed override 60; damage is exactly damageStat.
-            ProjectileManager.instance.FireProjectile(prefab, transform.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat*1f, EntityStates.LemurianBruiserMonster.FireMegaFireball.force, Util.CheckRoll(critStat, base.characterBody.master), DamageColorIndex.Default, null, 60f);
+            if (base.isAuthority)
+            {
+                ProjectileManager.instance.FireProjectile(prefab, transform.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat*1f, EntityStates.LemurianBruiserMonster.FireMegaFireball.force, Util.CheckRoll(critStat, base.characterBody.master), DamageColorIndex.Default, null, 60f);
+            }
         }
         public override void FixedUpdate()
         {

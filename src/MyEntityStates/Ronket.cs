@@ -12,6 +12,7 @@ namespace RandomSkills.MyEntityStates
     /// </summary>
     public class Ronket : BaseSkillState
     {
+        public static GameObject projectilePrefab;
         private float duration;
         private Animator modelAnimator;
         private Transform modelTransform;
@@ -30,13 +31,16 @@ namespace RandomSkills.MyEntityStates
                 base.characterBody.SetAimTimer(2f);
             }
             Ray aimRay = base.GetAimRay();
-            // Edits the same shared prefab as Ronekt, so whichever state fired last leaves its
-            // blast radius, and both damage flags stay on after both have run.
-            GameObject prefab = EntityStates.LemurianBruiserMonster.FireMegaFireball.projectilePrefab;
+            // Edits Ronket's own copy of the monster fireball, made when the plug-in loads, so the
+            // monsters' fireball keeps its radius and damage type.
+            GameObject prefab = projectilePrefab;
             prefab.GetComponent<ProjectileImpactExplosion>().blastRadius = Main.RonketRadius.Value;
             prefab.GetComponent<ProjectileImpactExplosion>().bonusBlastForce = Vector3.up * 20;
             prefab.GetComponent<ProjectileDamage>().damageType |= DamageType.AOE;
-            ProjectileManager.instance.FireProjectile(prefab, aimRay.origin, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat * Main.RonketDamage.Value, EntityStates.LemurianBruiserMonster.FireMegaFireball.force, Util.CheckRoll(critStat, base.characterBody.master), DamageColorIndex.Default, null, 120f);
+            if (base.isAuthority)
+            {
+                ProjectileManager.instance.FireProjectile(prefab, aimRay.origin, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat * Main.RonketDamage.Value, EntityStates.LemurianBruiserMonster.FireMegaFireball.force, Util.CheckRoll(critStat, base.characterBody.master), DamageColorIndex.Default, null, 120f);
+            }
         }
         public override void FixedUpdate()
         {

@@ -356,7 +356,7 @@ namespace RandomSkills.MyEntityStates
         {
             get
             {
-                return this.step == Main.TantoTeleStep.Value;
+                return this.step == Main.TantoTeleStep.Value && !isComboFinisher;
             }
         }
 

@@ -32,13 +32,10 @@ namespace RandomSkills.MyEntityStates
             this.animator = base.GetModelAnimator();
             this.duration = this.baseDuration;
             base.OnEnter();
-            if (NetworkServer.active)
-            {
-                Util.PlaySound(EntityStates.Merc.Weapon.GroundLight2.slash3Sound, base.gameObject);
-                // A child found by a fixed index path inside another body's prefab, attached to
-                // this character as a visual. OnExit destroys it.
-                cameraEffect = UnityEngine.Object.Instantiate<GameObject>(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/ElectricWorm/ElectricWormBody.prefab").WaitForCompletion().transform.GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetChild(4).gameObject, base.characterBody.transform);
-            }
+            Util.PlaySound(EntityStates.Merc.Weapon.GroundLight2.slash3Sound, base.gameObject);
+            // A child found by a fixed index path inside another body's prefab, attached to this
+            // character as a visual on every peer. OnExit destroys it.
+            cameraEffect = UnityEngine.Object.Instantiate<GameObject>(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/ElectricWorm/ElectricWormBody.prefab").WaitForCompletion().transform.GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetChild(4).gameObject, base.characterBody.transform);
         }
 
         public override void FixedUpdate()

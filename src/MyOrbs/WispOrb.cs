@@ -8,8 +8,8 @@ namespace RandomSkills.MyOrbs
         public override void OnArrival()
         {
             base.OnArrival();
-            // After the base arrow hit lands, the target is crippled for 2 seconds.
-            target.healthComponent.body.AddTimedBuff(RoR2Content.Buffs.Cripple, 2);
+            // After the base arrow hit lands, a target still there is crippled for 2 seconds.
+            if (target) target.healthComponent.body.AddTimedBuff(RoR2Content.Buffs.Cripple, 2);
         }
     }
 }

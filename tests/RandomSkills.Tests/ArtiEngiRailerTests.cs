@@ -69,6 +69,17 @@ namespace RandomSkills.Tests
         }
 
         [Fact]
+        public void GolemsEyeStepShortensWithAttackSpeed()
+        {
+            Host.Load();
+            SpawnAtAttackSpeed("MageBody", "Golem's Eye", 2f);
+            Stage.Hold("primary", 0f, 0.05f);
+            Stage.Run(0.5f);
+            // Step 0's 0.4 s at attack speed 2.
+            Assert.Equal(0.22f, WeaponIdleAgain(), 2);
+        }
+
+        [Fact]
         public void Surge2BlastsThenZapsNearbyEnemiesAndFliesLonger()
         {
             Host.Load();

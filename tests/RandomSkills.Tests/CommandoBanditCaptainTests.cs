@@ -40,18 +40,37 @@ namespace RandomSkills.Tests
         }
 
         [Fact]
+        public void ChargeShotTappedEndsAfterItsShotAndTheNextPressChargesAfresh()
+        {
+            Host.Load();
+            CharacterBody mando = Stage.Spawn("CommandoBody", "Charge Shot");
+            Stage.Hold("primary", 0f, 0.04f);
+            Stage.Hold("primary", 0.5f, 1.2f);
+            Stage.Run(1.3f);
+
+            // The tap's one small shot, then back to main once its interval is up.
+            float interval = 1f / Main.ChargeShotSmallFirerate.Value / mando.attackSpeed;
+            Assert.InRange(WeaponIdleAgain(), interval, interval + 0.03f);
+            Assert.Single(Log("attack", "bullet"), b => b.time < 0.5f);
+            // The hold from 0.5 s is armed after its own full charge time.
+            Assert.InRange(Log("sound", "Play_bandit2_R_alt_kill").Single().time - 0.5f, Main.ChargeShotBigChargeTime.Value / mando.attackSpeed, Main.ChargeShotBigChargeTime.Value / mando.attackSpeed + 0.03f);
+        }
+
+        [Fact]
         public void RonketHitsTheEnemyAndPushesItsOwnerBySelfKnockbackCoefficient()
         {
             Host.Load("[Ronket]\nSelf knockback coefficient = 8\nCancel sprint on activation = true\n");
             CharacterBody mando = Stage.Spawn("CommandoBody", "Ronket");
             CharacterBody enemy = Stage.SpawnEnemies("LemurianBody", 1, 5f, 1000f)[0];
             Assert.True(mando.skillLocator.special.skillDef.cancelSprintingOnActivation);
+            GameObject monsterFireball = EntityStates.LemurianBruiserMonster.FireMegaFireball.projectilePrefab;
+            float monsterRadius = monsterFireball.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>().blastRadius;
             Stage.AimAtGround(3f);
             Stage.Hold("special", 0f, 0.05f);
             while (Log("attack", "dmg 0 ").Length == 0 && Time.fixedTime < 1f) Stage.Run(0.02f);
 
             float damage = Main.RonketDamage.Value * mando.damage;
-            Assert.Equal(damage, Num(Log("projectile", "fires LemurianBigFireball").Single(), "dmg"), 2);
+            Assert.Equal(damage, Num(Log("projectile", "fires RonketProjectile").Single(), "dmg"), 2);
             Assert.Single(Log("damage", $"LemurianBody(Clone) took {damage} (AOE)"));
             // The hook's push: no damage, the fireball's force x blast coefficient x 8.
             float force = EntityStates.LemurianBruiserMonster.FireMegaFireball.force * 8f
@@ -61,6 +80,9 @@ namespace RandomSkills.Tests
             Assert.InRange(mando.characterMotor.velocity.magnitude, force / mando.characterMotor.mass - 1f, force / mando.characterMotor.mass + 1f);
             Assert.True(mando.characterMotor.velocity.z < -20f);
             Assert.Equal(1000f - damage, enemy.healthComponent.health, 0);
+            // Ronket's edits stay on its own copy: the monsters' fireball keeps its radius and type.
+            Assert.Equal(monsterRadius, monsterFireball.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>().blastRadius);
+            Assert.Equal(DamageType.Generic, monsterFireball.GetComponent<RoR2.Projectile.ProjectileDamage>().damageType);
             Stage.Run(0.5f);
             Assert.True(mando.transform.position.z < -3f);
         }

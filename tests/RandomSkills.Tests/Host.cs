@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using RandomSkills;
+using RoR2;
 using StandIn;
 using Xunit;
 
@@ -18,6 +19,17 @@ namespace RandomSkills.Tests
         public void Dispose() => Assert.Empty(World.Errors);
 
         protected static LoggedEvent[] Log(string kind, string text) => EventLog.OfKind(kind).Where(e => e.text.Contains(text)).ToArray();
+
+        protected static CharacterBody SpawnAtAttackSpeed(string body, string skill, float attackSpeed)
+        {
+            CharacterBody b = Stage.Spawn(body, skill);
+            b.baseAttackSpeed = attackSpeed;
+            b.RecalculateStats();
+            return b;
+        }
+
+        // When the Weapon machine first went back to Idle after the spawn.
+        protected static float WeaponIdleAgain() => Log("state", "Weapon -> EntityStates.Idle").First(e => e.time > 0f).time;
 
         // The number after `key` in a log text, e.g. Num("bullet x1 dmg 4.8 ...", "dmg") = 4.8.
         protected static float Num(LoggedEvent e, string key) =>

@@ -43,6 +43,20 @@ namespace RandomSkills.Tests
         }
 
         [Fact]
+        public void TantoStepThatIsBothBlinkAndFinisherSwingsTheFinisher()
+        {
+            Host.Load("[Tanto]\nAmount of total steps = 3\nWhich step is the finisher, starts at 0, ends at max-1 = 0\n");
+            CharacterBody merc = Stage.Spawn("MercBody", "Tanto");
+            Stage.SpawnEnemies("LemurianBody", 1, 4f, 1000f);
+            Stage.Hold("primary", 0f, 0.05f);
+            Stage.Run(1.3f);
+
+            Assert.EndsWith("overlap SwordLarge dmg 24 Shred hits 1", Log("attack").Single());
+            Assert.DoesNotContain(Log("sound"), t => t.EndsWith("Play_huntress_shift_start"));
+            Assert.IsType<Idle>(State(merc, "Weapon"));
+        }
+
+        [Fact]
         public void DragonsToothIgnitesAgainEveryThirdOfASecondWithFlamesOnTheBlade()
         {
             Host.Load();
@@ -87,6 +101,17 @@ namespace RandomSkills.Tests
             Assert.Equal(new[] { "x1 dmg 12 range 10 spread 0 Generic hits 1", "x1 dmg 12 range 10 spread 0 Generic hits 1" },
                 Log("attack").Where(t => t.Contains(" bullet ")).Select(t => t.Substring(t.IndexOf(" x1") + 1)));
             Assert.InRange(EventLog.OfKind("state").Last(e => e.text == "MercBody(Clone) Weapon -> EntityStates.Idle").time, 0.9f, 0.95f);
+        }
+
+        [Fact]
+        public void ParryWindowShortensWithAttackSpeed()
+        {
+            Host.Load();
+            SpawnAtAttackSpeed("MercBody", "Parry", 2f);
+            Stage.Hold("utility", 0f, 0.05f);
+            Stage.Run(0.5f);
+            // Nothing to parry: the 0.5 s window at attack speed 2 ends after 0.25 s.
+            Assert.Equal(0.26f, WeaponIdleAgain(), 2);
         }
 
         [Fact]
@@ -172,7 +197,7 @@ namespace RandomSkills.Tests
             Assert.All(cm.baseLightInfos, l => Assert.Equal(orange, C(l.defaultColor)));
             Assert.Equal(orange, C(model.GetComponent<ChildLocator>().FindChild("PreDashEffect").GetChild(1).GetComponent<Light>().color));
             Assert.Equal(1, cm.baseRendererInfos[0].defaultMaterial.mainTexture.width);  // the embedded image
-            Assert.EndsWith("skin skinMercDefault: materials matMercWhite, matMagmaWorm; lights (255, 128, 0), (255, 128, 0)", Log("skin").Last());
+            Assert.EndsWith("skin skinMercDefault: materials matMercWhite, matMagmaWorm(Clone); lights (255, 128, 0), (255, 128, 0)", Log("skin").Last());
 
             Stage.Spawn("MercBody");
             Stage.Run(0.02f);

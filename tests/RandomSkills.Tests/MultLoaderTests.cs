@@ -143,6 +143,21 @@ namespace RandomSkills.Tests
         }
 
         [Fact]
+        public void ThrowFollowsAttackSpeedAndTheThrownBodysMass()
+        {
+            Host.Load();
+            SpawnAtAttackSpeed("LoaderBody", "Throw", 2f);
+            CharacterBody titan = Stage.SpawnEnemies("TitanBody", 1, 6f)[0];
+            Stage.Hold("secondary", 0f, 0.1f);
+            Stage.Run(0.28f);
+
+            // The grab takes 0.5 s / 2; the 1000 kg Titan flies at 1 - 50/1000 of ThrowSpeed.
+            float speed = Main.ThrowSpeed.Value * (1f - 50f / titan.characterMotor.mass);
+            Assert.InRange(titan.characterMotor.velocity.z, speed * 0.95f, speed);
+            Assert.Equal(0.26f, Log("state", "LoaderBody(Clone) Weapon -> RandomSkills.MyEntityStates.LoaderThrow").Single().time, 2);
+        }
+
+        [Fact]
         public void ThrowTakesABossWhenTheSettingAllowsIt()
         {
             Host.Load("[Throw]\nCan throw bosses = true\n");

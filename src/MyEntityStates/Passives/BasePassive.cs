@@ -15,9 +15,9 @@ namespace RandomSkills.MyEntityStates.Passives
         public override void OnEnter()
         {
             base.OnEnter();
-            // A new component is added on every entry, so GetComponent in OnExit returns the first
-            // one added, not necessarily the latest.
-            MercPassiveIndex mPI = base.gameObject.AddComponent<MercPassiveIndex>();
+            // One component per body: a later entry sets the index on the same one OnExit reads.
+            MercPassiveIndex mPI = base.gameObject.GetComponent<MercPassiveIndex>();
+            if (!mPI) mPI = base.gameObject.AddComponent<MercPassiveIndex>();
             mPI.passiveIndex = this.i;
             this.outer.SetNextStateToMain();
         }
@@ -31,9 +31,12 @@ namespace RandomSkills.MyEntityStates.Passives
                 case 1:
                     base.characterBody.baseJumpCount = 1;
                     base.characterBody.baseCrit = 50f;
-                    // Each time this passive is applied, another ConvertCritChanceToCritDamage
-                    // item is added, so reapplying stacks it.
-                    base.characterBody.inventory.GiveItem(RoR2.DLC1Content.Items.ConvertCritChanceToCritDamage.itemIndex, 1);
+                    // One ConvertCritChanceToCritDamage item, however often this passive is
+                    // applied.
+                    if (base.characterBody.inventory.GetItemCount(RoR2.DLC1Content.Items.ConvertCritChanceToCritDamage.itemIndex) == 0)
+                    {
+                        base.characterBody.inventory.GiveItem(RoR2.DLC1Content.Items.ConvertCritChanceToCritDamage.itemIndex, 1);
+                    }
                     break;
                 // Any index other than 1, including 0, applies the mobility setup.
                 default:

@@ -243,6 +243,9 @@ namespace RoR2
             itemStacks[(int)itemIndex] += count;
         }
 
+        public int GetItemCount(ItemIndex itemIndex) =>
+            (int)itemIndex >= 0 && (int)itemIndex < itemStacks.Length ? itemStacks[(int)itemIndex] : 0;
+
         public void ResetItem(ItemIndex itemIndex)
         {
             if ((int)itemIndex < 0 || (int)itemIndex >= itemStacks.Length) return;
