@@ -15,7 +15,7 @@ namespace R2API
     public static class PrefabAPI
     {
         /// <summary>A copy of the prefab under a new name that is itself a prefab (no messages).</summary>
-        public static GameObject InstantiateClone(GameObject g, string nameToSet, bool registerNetwork = true)
+        public static GameObject InstantiateClone(GameObject g, string nameToSet)
         {
             bool creating = StandIn.World.CreatingAssets;
             StandIn.World.CreatingAssets = true;
