@@ -394,7 +394,7 @@ namespace RandomSkills
                                                 new Color32((byte)Mathf.Max(Mathf.Min(255, color1), 0),
                                                 (byte)Mathf.Max(Mathf.Min(255, color2), 0),
                                                 (byte)Mathf.Max(Mathf.Min(255, color3), 0),
-                                                (byte)255));
+                                                255));
                                         }
                                     }
 
@@ -486,11 +486,11 @@ namespace RandomSkills
             if (WhiteMerc.Value)
             {
                 // LoadImage replaces the 256×512 size with the embedded image's own size.
-                var texture2 = new Texture2D(256, 512, TextureFormat.DXT5, false);
-                texture2.LoadImage(Properties.Resources.TexMercWhite2SwordDiffuse, false);
-                texture2.filterMode = FilterMode.Bilinear;
-                texture2.name = "texMercWhiteSwordDiffuse";
-                matSword.mainTexture = texture2;
+                var swordTexture = new Texture2D(256, 512, TextureFormat.DXT5, false);
+                swordTexture.LoadImage(Properties.Resources.TexMercWhite2SwordDiffuse, false);
+                swordTexture.filterMode = FilterMode.Bilinear;
+                swordTexture.name = "texMercWhiteSwordDiffuse";
+                matSword.mainTexture = swordTexture;
             }
             // The sword material above, and an own copy of the magma worm one for Dragon's Tooth:
             // each Merc start gives its sword one of the two, so no shared asset is recoloured.
@@ -513,8 +513,8 @@ namespace RandomSkills
                         if (gameObject)
                         {
                             CharacterModel characterModel = gameObject.GetComponent<CharacterModel>();
-                            ChildLocator component = gameObject.GetComponent<ChildLocator>();
-                            if (component)
+                            ChildLocator childLocator = gameObject.GetComponent<ChildLocator>();
+                            if (childLocator)
                             {
                                 // This walks the Merc model hierarchy by fixed child indices. Any
                                 // change to the prefab layout makes these indices point at other
@@ -549,10 +549,10 @@ namespace RandomSkills
                                                                 Transform sword = swordBase.transform.GetChild(0);
                                                                 if (sword)
                                                                 {
-                                                                    Transform wtf = sword.transform.GetChild(0);
-                                                                    if (wtf)
+                                                                    Transform hilt = sword.transform.GetChild(0);
+                                                                    if (hilt)
                                                                     {
-                                                                        Transform blade = wtf.transform.GetChild(0);
+                                                                        Transform blade = hilt.transform.GetChild(0);
                                                                         if (blade)
                                                                         {
                                                                             Transform bladeEnd = blade.transform.GetChild(0);
@@ -562,13 +562,13 @@ namespace RandomSkills
                                                                                 {
                                                                                     if (self.skillLocator)
                                                                                     {
-                                                                                        SkillLocator xd = self.skillLocator;
+                                                                                        SkillLocator skillLocator = self.skillLocator;
                                                                                         // Tanto and Dragon's Tooth are assumed to be primary
                                                                                         // variants 1 and 2, which depends on AddTanto
                                                                                         // running before AddTooth.
                                                                                         swordColor = new Color32(0, 255, 255, 255);
-                                                                                        bool Tanto = xd.primary.skillDef == xd.primary.skillFamily.variants[1].skillDef;
-                                                                                        bool Dragon = xd.primary.skillDef == xd.primary.skillFamily.variants[2].skillDef;
+                                                                                        bool Tanto = skillLocator.primary.skillDef == skillLocator.primary.skillFamily.variants[1].skillDef;
+                                                                                        bool Dragon = skillLocator.primary.skillDef == skillLocator.primary.skillFamily.variants[2].skillDef;
                                                                                         if (Tanto)
                                                                                         {
                                                                                             // The arm transforms are scaled by skill range on Y.
@@ -577,7 +577,7 @@ namespace RandomSkills
                                                                                             armL.localScale = new Vector3(7f, Main.TantoDefaultRange.Value, 7f);
                                                                                             armR.localScale = new Vector3(7f, Main.TantoFinisherRange.Value, 7f);
                                                                                             sword.localScale = new Vector3(1f, .5f, .9f);
-                                                                                            wtf.localScale = new Vector3(1f, .5f, .9f);
+                                                                                            hilt.localScale = new Vector3(1f, .5f, .9f);
                                                                                             blade.localScale = new Vector3(1f, 2f, 1.1f);
 
                                                                                             // Children 6–8 of the model are scaled to half size
@@ -597,7 +597,7 @@ namespace RandomSkills
                                                                                             armL.localScale = new Vector3(3f, Main.ToothRange.Value, 3f);
                                                                                             armR.localScale = new Vector3(3f, Main.ToothRange.Value, 3f);
                                                                                             sword.localScale = new Vector3(1f, 3f, 1.1f);
-                                                                                            wtf.localScale = new Vector3(1f, 1f, 1.1f);
+                                                                                            hilt.localScale = new Vector3(1f, 1f, 1.1f);
                                                                                             blade.localScale = new Vector3(1f, .25f, 1.1f);
                                                                                             // Children 6–8 are doubled in size for Dragon's
                                                                                             // Tooth.
@@ -610,7 +610,7 @@ namespace RandomSkills
                                                                                             // Any other primary sets the sword back to normal
                                                                                             // scale.
                                                                                             sword.localScale = new Vector3(1f, 1f, 1f);
-                                                                                            wtf.localScale = new Vector3(1f, 0.8f, 1f);
+                                                                                            hilt.localScale = new Vector3(1f, 0.8f, 1f);
                                                                                             blade.localScale = new Vector3(1f, 1f, 1f);
                                                                                         }
 
@@ -629,7 +629,7 @@ namespace RandomSkills
                                                                                         // the White Merc option is on.
                                                                                         characterModel.baseRendererInfos[1].defaultMaterial = matSword;
 
-                                                                                        Transform preDash = component.FindChild("PreDashEffect");
+                                                                                        Transform preDash = childLocator.FindChild("PreDashEffect");
                                                                                         preDash.GetChild(0).GetComponent<ParticleSystem>().startColor = swordColor;
                                                                                         preDash.GetChild(1).GetComponent<Light>().color = swordColor;
                                                                                         preDash.GetChild(2).GetComponent<ParticleSystem>().startColor = swordColor;
@@ -678,10 +678,10 @@ namespace RandomSkills
 
                         characterModel.baseRendererInfos[1].defaultMaterial = matSword;
 
-                        ChildLocator component = modelObject.GetComponent<ChildLocator>();
-                        if (component)
+                        ChildLocator childLocator = modelObject.GetComponent<ChildLocator>();
+                        if (childLocator)
                         {
-                            Transform preDash = component.FindChild("PreDashEffect");
+                            Transform preDash = childLocator.FindChild("PreDashEffect");
                             preDash.GetChild(0).GetComponent<ParticleSystem>().startColor = swordColor;
                             preDash.GetChild(1).GetComponent<Light>().color = swordColor;
                             preDash.GetChild(2).GetComponent<ParticleSystem>().startColor = swordColor;
@@ -804,10 +804,10 @@ namespace RandomSkills
 
             SkillFamily passiveFamily = ScriptableObject.CreateInstance<SkillFamily>();
 
-            SkillFamily OGfamily = primary.skillFamily;
-            SkillFamily BGK2 = secondary.skillFamily;
-            SkillFamily Vergil = utility.skillFamily;
-            SkillFamily Sukuna = special.skillFamily;
+            SkillFamily primaryFamily = primary.skillFamily;
+            SkillFamily secondaryFamily = secondary.skillFamily;
+            SkillFamily utilityFamily = utility.skillFamily;
+            SkillFamily specialFamily = special.skillFamily;
 
             GenericSkill hurtPassive = primary;
 
@@ -826,13 +826,13 @@ namespace RandomSkills
             skillLocator.special = special;
 
             PassiveSkillDef passive = ScriptableObject.CreateInstance<PassiveSkillDef>();
-            PassiveSkillDef canceledFromSprintVariant = ScriptableObject.CreateInstance<PassiveSkillDef>();
+            PassiveSkillDef defaultPassive = ScriptableObject.CreateInstance<PassiveSkillDef>();
 
-            canceledFromSprintVariant.skillNameToken = "I forgor";
-            canceledFromSprintVariant.skillDescriptionToken = "";
-            canceledFromSprintVariant.icon = null;
+            defaultPassive.skillNameToken = "I forgor";
+            defaultPassive.skillDescriptionToken = "";
+            defaultPassive.icon = null;
 
-            canceledFromSprintVariant.stateMachineDefaults = new PassiveSkillDef.StateMachineDefaults[]
+            defaultPassive.stateMachineDefaults = new PassiveSkillDef.StateMachineDefaults[]
             {
                 new PassiveSkillDef.StateMachineDefaults
                 {
@@ -864,7 +864,7 @@ namespace RandomSkills
             {
                     new SkillFamily.Variant
                     {
-                        skillDef = canceledFromSprintVariant,
+                        skillDef = defaultPassive,
                         unlockableName = "",
                         viewableNode = new ViewablesCatalog.Node("Skill1", false, null)
                     },
@@ -875,19 +875,19 @@ namespace RandomSkills
                     }
             };
 
-            SetStateOnHurt component = gameObject.GetComponent<SetStateOnHurt>();
+            SetStateOnHurt setStateOnHurt = gameObject.GetComponent<SetStateOnHurt>();
             // This cuts the hurt-idle list down to its first state machine. Any entries after the
             // first are no longer put into idle when the body is hurt.
-            Array.Resize<EntityStateMachine>(ref component.idleStateMachine, 1);
+            Array.Resize<EntityStateMachine>(ref setStateOnHurt.idleStateMachine, 1);
 
             // Each GenericSkill is given back the family it had before the shift. The old first
             // slot, now free, takes the new passive family, so the visible skills keep their
             // choices and the passive gets the first row in the loadout.
             hurtPassive._skillFamily = passiveFamily;
-            primary._skillFamily = OGfamily;
-            secondary._skillFamily = BGK2;
-            utility._skillFamily = Vergil;
-            special._skillFamily = Sukuna;
+            primary._skillFamily = primaryFamily;
+            secondary._skillFamily = secondaryFamily;
+            utility._skillFamily = utilityFamily;
+            special._skillFamily = specialFamily;
         }
 
         private void AddMandoMech()
@@ -909,10 +909,10 @@ namespace RandomSkills
 
             SkillFamily passiveFamily = ScriptableObject.CreateInstance<SkillFamily>();
 
-            SkillFamily OGfamily = primary.skillFamily;
-            SkillFamily BGK2 = secondary.skillFamily;
-            SkillFamily Vergil = utility.skillFamily;
-            SkillFamily Sukuna = special.skillFamily;
+            SkillFamily primaryFamily = primary.skillFamily;
+            SkillFamily secondaryFamily = secondary.skillFamily;
+            SkillFamily utilityFamily = utility.skillFamily;
+            SkillFamily specialFamily = special.skillFamily;
 
             GenericSkill hurtPassive = primary;
 
@@ -927,13 +927,13 @@ namespace RandomSkills
             skillLocator.special = special;
 
             PassiveSkillDef passive = ScriptableObject.CreateInstance<PassiveSkillDef>();
-            PassiveSkillDef canceledFromSprintVariant = ScriptableObject.CreateInstance<PassiveSkillDef>();
+            PassiveSkillDef defaultPassive = ScriptableObject.CreateInstance<PassiveSkillDef>();
 
-            canceledFromSprintVariant.skillNameToken = "Jack of all trades";
-            canceledFromSprintVariant.skillDescriptionToken = "absolutely nothing special";
-            canceledFromSprintVariant.icon = CreateSprite(Properties.Resources.sup);
+            defaultPassive.skillNameToken = "Jack of all trades";
+            defaultPassive.skillDescriptionToken = "absolutely nothing special";
+            defaultPassive.icon = CreateSprite(Properties.Resources.sup);
 
-            canceledFromSprintVariant.stateMachineDefaults = new PassiveSkillDef.StateMachineDefaults[]
+            defaultPassive.stateMachineDefaults = new PassiveSkillDef.StateMachineDefaults[]
             {
                     new PassiveSkillDef.StateMachineDefaults
                     {
@@ -965,7 +965,7 @@ namespace RandomSkills
             {
                     new SkillFamily.Variant
                     {
-                        skillDef = canceledFromSprintVariant,
+                        skillDef = defaultPassive,
                         unlockableName = "",
                         viewableNode = new ViewablesCatalog.Node("envSuit", false, null)
                     },
@@ -976,17 +976,17 @@ namespace RandomSkills
                     }
             };
 
-            SetStateOnHurt component = gameObject.GetComponent<SetStateOnHurt>();
+            SetStateOnHurt setStateOnHurt = gameObject.GetComponent<SetStateOnHurt>();
             // This cuts the hurt-idle list down to its first state machine.
-            Array.Resize<EntityStateMachine>(ref component.idleStateMachine, 1);
+            Array.Resize<EntityStateMachine>(ref setStateOnHurt.idleStateMachine, 1);
 
             // Each family goes back to its original skill after the slot shift, and the freed
             // first GenericSkill takes the passive family.
             hurtPassive._skillFamily = passiveFamily;
-            primary._skillFamily = OGfamily;
-            secondary._skillFamily = BGK2;
-            utility._skillFamily = Vergil;
-            special._skillFamily = Sukuna;
+            primary._skillFamily = primaryFamily;
+            secondary._skillFamily = secondaryFamily;
+            utility._skillFamily = utilityFamily;
+            special._skillFamily = specialFamily;
         }
 
         private void AddMercSurge()
@@ -1128,10 +1128,10 @@ namespace RandomSkills
 
             SkillFamily passiveFamily = ScriptableObject.CreateInstance<SkillFamily>();
 
-            SkillFamily OGfamily = primary.skillFamily;
-            SkillFamily BGK2 = secondary.skillFamily;
-            SkillFamily Vergil = utility.skillFamily;
-            SkillFamily Sukuna = special.skillFamily;
+            SkillFamily primaryFamily = primary.skillFamily;
+            SkillFamily secondaryFamily = secondary.skillFamily;
+            SkillFamily utilityFamily = utility.skillFamily;
+            SkillFamily specialFamily = special.skillFamily;
 
             GenericSkill hurtPassive = primary;
 
@@ -1196,17 +1196,17 @@ namespace RandomSkills
                     }
             };
 
-            SetStateOnHurt component = gameObject.GetComponent<SetStateOnHurt>();
+            SetStateOnHurt setStateOnHurt = gameObject.GetComponent<SetStateOnHurt>();
             // This cuts the hurt-idle list down to its first state machine.
-            Array.Resize<EntityStateMachine>(ref component.idleStateMachine, 1);
+            Array.Resize<EntityStateMachine>(ref setStateOnHurt.idleStateMachine, 1);
 
             // Each family goes back to its original skill after the slot shift, and the freed
             // first GenericSkill takes the passive family.
             hurtPassive._skillFamily = passiveFamily;
-            primary._skillFamily = OGfamily;
-            secondary._skillFamily = BGK2;
-            utility._skillFamily = Vergil;
-            special._skillFamily = Sukuna;
+            primary._skillFamily = primaryFamily;
+            secondary._skillFamily = secondaryFamily;
+            utility._skillFamily = utilityFamily;
+            special._skillFamily = specialFamily;
         }
 
         private void AddArtiPassives()
@@ -1224,10 +1224,10 @@ namespace RandomSkills
 
             SkillFamily passiveFamily = ScriptableObject.CreateInstance<SkillFamily>();
 
-            SkillFamily OGfamily = primary.skillFamily;
-            SkillFamily BGK2 = secondary.skillFamily;
-            SkillFamily Vergil = utility.skillFamily;
-            SkillFamily Sukuna = special.skillFamily;
+            SkillFamily primaryFamily = primary.skillFamily;
+            SkillFamily secondaryFamily = secondary.skillFamily;
+            SkillFamily utilityFamily = utility.skillFamily;
+            SkillFamily specialFamily = special.skillFamily;
 
             GenericSkill hurtPassive = primary;
 
@@ -1291,17 +1291,17 @@ namespace RandomSkills
                     }
             };
 
-            SetStateOnHurt component = gameObject.GetComponent<SetStateOnHurt>();
+            SetStateOnHurt setStateOnHurt = gameObject.GetComponent<SetStateOnHurt>();
             // This cuts the hurt-idle list down to its first state machine.
-            Array.Resize<EntityStateMachine>(ref component.idleStateMachine, 1);
+            Array.Resize<EntityStateMachine>(ref setStateOnHurt.idleStateMachine, 1);
 
             // Each family goes back to its original skill after the slot shift, and the freed
             // first GenericSkill takes the passive family.
             hurtPassive._skillFamily = passiveFamily;
-            primary._skillFamily = OGfamily;
-            secondary._skillFamily = BGK2;
-            utility._skillFamily = Vergil;
-            special._skillFamily = Sukuna;
+            primary._skillFamily = primaryFamily;
+            secondary._skillFamily = secondaryFamily;
+            utility._skillFamily = utilityFamily;
+            special._skillFamily = specialFamily;
         }
 
         private void AddHighNoon()
@@ -1693,8 +1693,7 @@ namespace RandomSkills
             skillDef.isCombatSkill = isCombat;
             skillDef.keywordTokens = keyWords;
             skillDef.icon = CreateSprite(rByte);
-            GenericSkill genericSkill = slot;
-            SkillFamily skillFamily = genericSkill.skillFamily;
+            SkillFamily skillFamily = slot.skillFamily;
             // The current variant count becomes both the token suffix and the new entry's index.
             // For example, a family with 3 variants gets SAVAGEALT3 tokens and the new variant
             // lands at index 3. Tokens therefore stay unique only while each addition goes through
@@ -1702,11 +1701,11 @@ namespace RandomSkills
             int variants = skillFamily.variants.Length;
             // Tokens are built from the body object name and slot name in upper case, plus the
             // suffix.
-            string text = genericSkill.gameObject.name.ToUpper();
-            string text2 = genericSkill.skillName.ToUpper();
-            skillDef.skillName = $"{text}_{text2}_SAVAGEALT{variants}_NAME";
-            skillDef.skillNameToken = $"{text}_{text2}_SAVAGEALT{variants}_NAME";
-            skillDef.skillDescriptionToken = $"{text}_{text2}_SAVAGEALT{variants}_DESCRIPTION";
+            string bodyName = slot.gameObject.name.ToUpper();
+            string slotName = slot.skillName.ToUpper();
+            skillDef.skillName = $"{bodyName}_{slotName}_SAVAGEALT{variants}_NAME";
+            skillDef.skillNameToken = $"{bodyName}_{slotName}_SAVAGEALT{variants}_NAME";
+            skillDef.skillDescriptionToken = $"{bodyName}_{slotName}_SAVAGEALT{variants}_DESCRIPTION";
             LanguageAPI.Add(skillDef.skillNameToken, name);
             LanguageAPI.Add(skillDef.skillDescriptionToken, desc);
             Array.Resize<SkillFamily.Variant>(ref skillFamily.variants, variants + 1);
@@ -1759,16 +1758,15 @@ namespace RandomSkills
             skillDef.isCombatSkill = isCombat;
             skillDef.keywordTokens = keyWords;
             skillDef.icon = CreateSprite(rByte);
-            GenericSkill genericSkill = slot;
-            SkillFamily skillFamily = genericSkill.skillFamily;
+            SkillFamily skillFamily = slot.skillFamily;
             // The current variant count is the token suffix and the new index, so skills added to
             // the same slot get consecutive, distinct tokens.
             int variants = skillFamily.variants.Length;
-            string text = genericSkill.gameObject.name.ToUpper();
-            string text2 = genericSkill.skillName.ToUpper();
-            skillDef.skillName = $"{text}_{text2}_SAVAGEALT{variants}_NAME";
-            skillDef.skillNameToken = $"{text}_{text2}_SAVAGEALT{variants}_NAME";
-            skillDef.skillDescriptionToken = $"{text}_{text2}_SAVAGEALT{variants}_DESCRIPTION";
+            string bodyName = slot.gameObject.name.ToUpper();
+            string slotName = slot.skillName.ToUpper();
+            skillDef.skillName = $"{bodyName}_{slotName}_SAVAGEALT{variants}_NAME";
+            skillDef.skillNameToken = $"{bodyName}_{slotName}_SAVAGEALT{variants}_NAME";
+            skillDef.skillDescriptionToken = $"{bodyName}_{slotName}_SAVAGEALT{variants}_DESCRIPTION";
             LanguageAPI.Add(skillDef.skillNameToken, name);
             LanguageAPI.Add(skillDef.skillDescriptionToken, desc);
             Array.Resize<SkillFamily.Variant>(ref skillFamily.variants, variants + 1);
@@ -1813,14 +1811,14 @@ namespace RandomSkills
             skillDef.icon = CreateSprite(rByte);
             // The skill is always added to the Mult's primary, whatever character or slot the
             // QuickSkillDef holds.
-            GenericSkill obj = Mult.GetComponent<SkillLocator>().primary;
-            SkillFamily skillFamily = obj.skillFamily;
+            GenericSkill primary = Mult.GetComponent<SkillLocator>().primary;
+            SkillFamily skillFamily = primary.skillFamily;
             int variants = skillFamily.variants.Length;
-            string text = obj.gameObject.name.ToUpper();
-            string text2 = obj.skillName.ToUpper();
-            skillDef.skillName = $"{text}_{text2}_SAVAGEALT{variants}_NAME";
-            skillDef.skillNameToken = $"{text}_{text2}_SAVAGEALT{variants}_NAME";
-            skillDef.skillDescriptionToken = $"{text}_{text2}_SAVAGEALT{variants}_DESCRIPTION";
+            string bodyName = primary.gameObject.name.ToUpper();
+            string slotName = primary.skillName.ToUpper();
+            skillDef.skillName = $"{bodyName}_{slotName}_SAVAGEALT{variants}_NAME";
+            skillDef.skillNameToken = $"{bodyName}_{slotName}_SAVAGEALT{variants}_NAME";
+            skillDef.skillDescriptionToken = $"{bodyName}_{slotName}_SAVAGEALT{variants}_DESCRIPTION";
             LanguageAPI.Add(skillDef.skillNameToken, name);
             LanguageAPI.Add(skillDef.skillDescriptionToken, desc);
             Array.Resize<SkillFamily.Variant>(ref skillFamily.variants, variants + 1);
@@ -1912,18 +1910,17 @@ namespace RandomSkills
             skillDef.isCombatSkill = isCombat;
             skillDef.keywordTokens = keyWords;
             skillDef.icon = CreateSprite(rByte);
-            GenericSkill genericSkill = slot;
-            SkillFamily skillFamily = genericSkill.skillFamily;
+            SkillFamily skillFamily = slot.skillFamily;
             // The current variant count is the token suffix and the new index. For example, a slot
             // holding 2 variants yields the "..._SAVAGEALT2_NAME" token and index 2.
             int variants = skillFamily.variants.Length;
-            string text = genericSkill.gameObject.name.ToUpper();
-            string text2 = genericSkill.skillName.ToUpper();
+            string bodyName = slot.gameObject.name.ToUpper();
+            string slotName = slot.skillName.ToUpper();
             // skillName is set to the same string as the name token, so lookups by skill name and
             // by token match.
-            skillDef.skillName = $"{text}_{text2}_SAVAGEALT{variants}_NAME";
-            skillDef.skillNameToken = $"{text}_{text2}_SAVAGEALT{variants}_NAME";
-            skillDef.skillDescriptionToken = $"{text}_{text2}_SAVAGEALT{variants}_DESCRIPTION";
+            skillDef.skillName = $"{bodyName}_{slotName}_SAVAGEALT{variants}_NAME";
+            skillDef.skillNameToken = $"{bodyName}_{slotName}_SAVAGEALT{variants}_NAME";
+            skillDef.skillDescriptionToken = $"{bodyName}_{slotName}_SAVAGEALT{variants}_DESCRIPTION";
             LanguageAPI.Add(skillDef.skillNameToken, name);
             LanguageAPI.Add(skillDef.skillDescriptionToken, desc);
             Array.Resize<SkillFamily.Variant>(ref skillFamily.variants, variants + 1);
@@ -1948,7 +1945,7 @@ namespace RandomSkills
             }
             Texture2D texture2D = new Texture2D(128, 128, TextureFormat.RGBA32, false);
             texture2D.LoadImage(resourceBytes, false);
-            return Sprite.Create(texture2D, new Rect(0f, 0f, (float)texture2D.width, (float)texture2D.height), new Vector2(0f, 0f));
+            return Sprite.Create(texture2D, new Rect(0f, 0f, texture2D.width, texture2D.height), new Vector2(0f, 0f));
         }
 
         /// <summary>
