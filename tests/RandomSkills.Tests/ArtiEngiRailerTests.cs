@@ -10,7 +10,7 @@ using FlyUp = EntityStates.Mage.FlyUpState;
 
 namespace RandomSkills.Tests
 {
-    // J8 Artificer, J9 Engineer, J10 Railgunner's Vacuum Laser, each played from the loadout.
+    // Artificer, Engineer and Railgunner's Vacuum Laser, each played from the loadout.
     public class ArtiEngiRailerTests : StageTest
     {
         static string N(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
