@@ -80,9 +80,7 @@ namespace RandomSkills.MyEntityStates
                     }
                     if (hurtboxGroup)
                     {
-                        HurtBoxGroup hurtBoxGroup = hurtboxGroup;
-                        int hurtBoxesDeactivatorCounter = hurtBoxGroup.hurtBoxesDeactivatorCounter + 1;
-                        hurtBoxGroup.hurtBoxesDeactivatorCounter = hurtBoxesDeactivatorCounter;
+                        hurtboxGroup.hurtBoxesDeactivatorCounter++;
                     }
 
                     blinkVector = GetBlinkVector();
@@ -130,12 +128,9 @@ namespace RandomSkills.MyEntityStates
                 base.characterMotor.velocity = Vector3.zero;
 
 
-                Vector3 heading2 = hurtBox.gameObject.transform.position;
-                Vector3 position = base.gameObject.transform.position;
-
                 // heading is stored so FixedUpdate can tell a targeted blink (blinkVector ==
                 // heading) from the aim-direction fallback.
-                heading = heading2 - position;
+                heading = hurtBox.gameObject.transform.position - base.gameObject.transform.position;
                 blinkVector = this.heading;
                 return blinkVector;
             }
@@ -158,7 +153,7 @@ namespace RandomSkills.MyEntityStates
             if (isTeleport)
             {
                 stopwatch += Time.fixedDeltaTime;
-                if ((bool)base.characterMotor && (bool)base.characterDirection)
+                if (base.characterMotor && base.characterDirection)
                 {
 
                     if (this.blinkVector == this.heading)
@@ -179,11 +174,11 @@ namespace RandomSkills.MyEntityStates
 
                     // The blink ends early once any enemy hurtbox is within the body radius plus
                     // 1.5 units, so the dash stops on contact instead of passing through.
-                    Collider[] array = Physics.OverlapSphere(base.transform.position, base.characterBody.radius + 1.5f, (int)LayerIndex.entityPrecise.mask);
-                    for (int i = 0; i < array.Length; i++)
+                    Collider[] colliders = Physics.OverlapSphere(base.transform.position, base.characterBody.radius + 1.5f, LayerIndex.entityPrecise.mask);
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        HurtBox component = array[i].GetComponent<HurtBox>();
-                        if ((bool)component && component.healthComponent != base.healthComponent && component.teamIndex != GetTeam())
+                        HurtBox nearbyHurtBox = colliders[i].GetComponent<HurtBox>();
+                        if (nearbyHurtBox && nearbyHurtBox.healthComponent != base.healthComponent && nearbyHurtBox.teamIndex != GetTeam())
                         {
                             base.outer.SetNextStateToMain();
                             return;
@@ -215,7 +210,7 @@ namespace RandomSkills.MyEntityStates
                     CreateBlinkEffect(Util.GetCorePosition(base.gameObject));
 
                     modelTransform = GetModelTransform();
-                    if ((bool)modelTransform)
+                    if (modelTransform)
                     {
                         TemporaryOverlay temporaryOverlay = modelTransform.gameObject.AddComponent<TemporaryOverlay>();
                         temporaryOverlay.duration = 0.6f;
@@ -234,15 +229,13 @@ namespace RandomSkills.MyEntityStates
 
                     }
                 }
-                if ((bool)characterModel)
+                if (characterModel)
                 {
                     characterModel.invisibilityCount--;
                 }
-                if ((bool)hurtboxGroup)
+                if (hurtboxGroup)
                 {
-                    HurtBoxGroup hurtBoxGroup = hurtboxGroup;
-                    int hurtBoxesDeactivatorCounter = hurtBoxGroup.hurtBoxesDeactivatorCounter - 1;
-                    hurtBoxGroup.hurtBoxesDeactivatorCounter = hurtBoxesDeactivatorCounter;
+                    hurtboxGroup.hurtBoxesDeactivatorCounter--;
                 }
             }
             else base.OnExit();
@@ -251,12 +244,12 @@ namespace RandomSkills.MyEntityStates
         public override void PlayAnimation()
         {
             this.animationStateName = "";
-            string text = null;
+            string swingSound = null;
 
             if (isComboFinisher)
             {
                 this.animationStateName = "GroundLight3";
-                text = GroundLight2.slash3Sound;
+                swingSound = GroundLight2.slash3Sound;
             }
             else
             {
@@ -265,18 +258,18 @@ namespace RandomSkills.MyEntityStates
                 if (step % 2 == 0)
                 {
                     this.animationStateName = "GroundLight1";
-                    text = GroundLight2.slash1Sound;
+                    swingSound = GroundLight2.slash1Sound;
                 }
                 else
                 {
                     this.animationStateName = "GroundLight2";
-                    text = GroundLight2.slash1Sound;
+                    swingSound = GroundLight2.slash1Sound;
                 }
             }
 
-            bool @bool = this.animator.GetBool("isMoving");
-            bool bool2 = this.animator.GetBool("isGrounded");
-            if (!@bool && bool2)
+            bool isMoving = this.animator.GetBool("isMoving");
+            bool isGrounded = this.animator.GetBool("isGrounded");
+            if (!isMoving && isGrounded)
             {
                 base.PlayCrossfade("FullBody, Override", this.animationStateName, "GroundLight.playbackRate", this.duration, 0.05f);
             }
@@ -285,7 +278,7 @@ namespace RandomSkills.MyEntityStates
                 base.PlayCrossfade("Gesture, Additive", this.animationStateName, "GroundLight.playbackRate", this.duration, 0.05f);
                 base.PlayCrossfade("Gesture, Override", this.animationStateName, "GroundLight.playbackRate", this.duration, 0.05f);
             }
-            Util.PlaySound(text, base.gameObject);
+            Util.PlaySound(swingSound, base.gameObject);
         }
 
         public override void OnMeleeHitAuthority()
