@@ -143,33 +143,33 @@ namespace RandomSkills.MyEntityStates
         public override void PlayAnimation()
         {
             this.animationStateName = "";
-            string text = null;
-            bool flag = false;
+            string swingSound = null;
+            bool hasSwing = false;
             switch (this.step)
             {
                 case 0:
                     this.animationStateName = "GroundLight1";
-                    text = GroundLight2.slash1Sound;
-                    flag = true;
+                    swingSound = GroundLight2.slash1Sound;
+                    hasSwing = true;
                     break;
                 case 1:
                     this.animationStateName = "GroundLight2";
-                    text = GroundLight2.slash1Sound;
-                    flag = true;
+                    swingSound = GroundLight2.slash1Sound;
+                    hasSwing = true;
                     break;
                 case 2:
                     this.animationStateName = "GroundLight3";
-                    text = GroundLight2.slash3Sound;
-                    flag = true;
+                    swingSound = GroundLight2.slash3Sound;
+                    hasSwing = true;
                     break;
             }
-            bool @bool = this.animator.GetBool("isMoving");
-            bool bool2 = this.animator.GetBool("isGrounded");
-            if (flag)
+            bool isMoving = this.animator.GetBool("isMoving");
+            bool isGrounded = this.animator.GetBool("isGrounded");
+            if (hasSwing)
             {
                 // A full-body animation only when standing on the ground. Otherwise the gesture
                 // layers play so the legs can keep moving.
-                if (!@bool && bool2)
+                if (!isMoving && isGrounded)
                 {
                     base.PlayCrossfade("FullBody, Override", animationStateName, "GroundLight.playbackRate", duration, 0.05f);
                 }
@@ -179,7 +179,7 @@ namespace RandomSkills.MyEntityStates
                     base.PlayCrossfade("Gesture, Override", animationStateName, "GroundLight.playbackRate", duration, 0.05f);
                 }
             }
-            Util.PlaySound(text, base.gameObject);
+            Util.PlaySound(swingSound, base.gameObject);
         }
 
         public override void OnMeleeHitAuthority()
