@@ -175,9 +175,9 @@ namespace RandomSkills.MyEntityStates
         {
             Util.PlaySound(FireLaser.attackSoundString, base.gameObject);
             // If nothing is found, the impact point defaults to 80 units along the aim ray.
-            float num = 80f;
+            float maxDistance = 80f;
             Ray aimRay = base.GetAimRay();
-            Vector3 vector = aimRay.origin + aimRay.direction * num;
+            Vector3 impactPoint = aimRay.origin + aimRay.direction * maxDistance;
             // The 1 degree cone snaps only to an enemy almost exactly under the crosshair. Results
             // are sorted by angle, so the first one is the closest to the aim line.
             BullseyeSearch search = new BullseyeSearch
@@ -195,16 +195,16 @@ namespace RandomSkills.MyEntityStates
             if (search.GetResults().FirstOrDefault())
             {
                 // The blast is centred on the body's transform, not on the hurtbox.
-                vector = search.GetResults().FirstOrDefault().healthComponent.body.transform.position;
+                impactPoint = search.GetResults().FirstOrDefault().healthComponent.body.transform.position;
             }
             else
             {
                 RaycastHit raycastHit;
                 // With no target, the ray hits world, default or entityPrecise colliders. A miss
                 // leaves the point at full range.
-                if (Physics.Raycast(aimRay, out raycastHit, num, LayerIndex.world.mask | LayerIndex.defaultLayer.mask | LayerIndex.entityPrecise.mask))
+                if (Physics.Raycast(aimRay, out raycastHit, maxDistance, LayerIndex.world.mask | LayerIndex.defaultLayer.mask | LayerIndex.entityPrecise.mask))
                 {
-                    vector = raycastHit.point;
+                    impactPoint = raycastHit.point;
                 }
             }
             // This is a small 2 unit blast with no falloff, fired by the authority only. Both
@@ -218,7 +218,7 @@ namespace RandomSkills.MyEntityStates
                     teamIndex = TeamComponent.GetObjectTeam(base.gameObject),
                     baseDamage = this.damageStat * Main.EyeLaserDamage.Value,
                     baseForce = FireLaser.force * 0.02f,
-                    position = vector,
+                    position = impactPoint,
                     radius = 2f,
                     falloffModel = BlastAttack.FalloffModel.None,
                     bonusForce = FireLaser.force * 0.01f * aimRay.direction
@@ -229,7 +229,7 @@ namespace RandomSkills.MyEntityStates
             {
                 EffectData effectData = new EffectData
                 {
-                    origin = vector,
+                    origin = impactPoint,
                     start = this.muzzleTransform.position
                 };
                 EffectManager.SpawnEffect(tracerEffectPrefab, effectData, true);
@@ -247,7 +247,7 @@ namespace RandomSkills.MyEntityStates
         public override void OnDeserialize(NetworkReader reader)
         {
             base.OnDeserialize(reader);
-            this.step = (int)reader.ReadByte();
+            this.step = reader.ReadByte();
         }
         public override InterruptPriority GetMinimumInterruptPriority()
         {
