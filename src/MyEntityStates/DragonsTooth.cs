@@ -40,7 +40,7 @@ namespace RandomSkills.MyEntityStates
         Transform length3;
         Transform length4;
 
-        GameObject prefab;
+        GameObject flamePrefab;
         GameObject fire1;
         GameObject fire2;
 
@@ -72,12 +72,12 @@ namespace RandomSkills.MyEntityStates
             length3 = length2.GetChild(0);
             length4 = length3.GetChild(0);
 
-            prefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Lemurian/FlamebreathEffect.prefab").WaitForCompletion();
+            flamePrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Lemurian/FlamebreathEffect.prefab").WaitForCompletion();
             // Both flames point along the blade, from its base to its tip.
-            Quaternion rotation1 = Util.QuaternionSafeLookRotation((length4.transform.position - length1.transform.position).normalized);
-            fire1 = UnityEngine.Object.Instantiate(prefab, length1.position, rotation1, length1);
+            Quaternion bladeRotation = Util.QuaternionSafeLookRotation((length4.transform.position - length1.transform.position).normalized);
+            fire1 = UnityEngine.Object.Instantiate(flamePrefab, length1.position, bladeRotation, length1);
             // fire2 starts at length2 but is parented to length1, like fire1.
-            fire2 = UnityEngine.Object.Instantiate(prefab, length2.position, rotation1, length1);
+            fire2 = UnityEngine.Object.Instantiate(flamePrefab, length2.position, bladeRotation, length1);
         }
 
         public override void AuthorityModifyOverlapAttack(OverlapAttack overlapAttack)
@@ -94,9 +94,9 @@ namespace RandomSkills.MyEntityStates
             {
                 Destroy(fire1);
                 Destroy(fire2);
-                Quaternion rotation1 = Util.QuaternionSafeLookRotation((length4.transform.position - length1.transform.position).normalized);
-                fire1 = UnityEngine.Object.Instantiate(prefab, length1.position, rotation1, length1);
-                fire2 = UnityEngine.Object.Instantiate(prefab, length2.position, rotation1, length1);
+                Quaternion bladeRotation = Util.QuaternionSafeLookRotation((length4.transform.position - length1.transform.position).normalized);
+                fire1 = UnityEngine.Object.Instantiate(flamePrefab, length1.position, bladeRotation, length1);
+                fire2 = UnityEngine.Object.Instantiate(flamePrefab, length2.position, bladeRotation, length1);
 
                 // Clearing the ignored list lets the same targets be hit again by the next tick.
                 overlapAttack.ResetIgnoredHealthComponents();
@@ -130,8 +130,7 @@ namespace RandomSkills.MyEntityStates
             {
                 PlayCrossfade("FullBody, Override", "Uppercut", "Uppercut.playbackRate", duration, 0.1f);
             }
-            string soundString = EntityStates.Merc.Weapon.GroundLight2.slash3Sound;
-            Util.PlayAttackSpeedSound(soundString, base.gameObject, 0);
+            Util.PlayAttackSpeedSound(EntityStates.Merc.Weapon.GroundLight2.slash3Sound, base.gameObject, 0);
         }
 
         public override void OnMeleeHitAuthority()
@@ -157,7 +156,7 @@ namespace RandomSkills.MyEntityStates
         public override void OnDeserialize(NetworkReader reader)
         {
             base.OnDeserialize(reader);
-            this.step = (int)reader.ReadByte();
+            this.step = reader.ReadByte();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority()
