@@ -91,7 +91,7 @@ namespace RandomSkills.MyEntityStates
                 // Results are sorted by angle, so this picks the enemy closest to the crosshair
                 // within 60 degrees.
                 hurtbox = bullseyeSearch.GetResults().FirstOrDefault<HurtBox>();
-                if ((bool)hurtbox)
+                if (hurtbox)
                 {
                     Vector3 pos = hurtbox.healthComponent.body.corePosition;
                     EffectManager.SpawnEffect(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Merc/ImpactMercAssaulter.prefab").WaitForCompletion(), new EffectData
@@ -103,11 +103,11 @@ namespace RandomSkills.MyEntityStates
                     Stuck stuck = new Stuck();
                     // Assumes the target has an EntityStateMachine on its body object.
                     hurtbox.healthComponent.body.gameObject.GetComponent<EntityStateMachine>().SetInterruptState(stuck, InterruptPriority.Pain);
-                    if ((bool)characterMotor)
+                    if (characterMotor)
                     {
                         characterMotor.velocity = Vector3.zero;
                     }
-                    if ((bool)animator)
+                    if (animator)
                     {
                         // Slows the animation to a near freeze as a hit-stop; OnExit sets the
                         // speed back to 1.
@@ -122,7 +122,7 @@ namespace RandomSkills.MyEntityStates
 
             if (hasHit)
             {
-                if ((bool)characterMotor)
+                if (characterMotor)
                 {
                     characterMotor.velocity = Vector3.zero;
                 }
@@ -150,7 +150,7 @@ namespace RandomSkills.MyEntityStates
                 base.characterBody.RemoveBuff(RoR2Content.Buffs.HiddenInvincibility);
             }
 
-            if ((bool)animator)
+            if (animator)
             {
                 animator.speed = 1f;
             }
