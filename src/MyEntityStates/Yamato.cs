@@ -96,17 +96,17 @@ namespace RandomSkills.MyEntityStates
                         teamIndex = base.characterBody.teamComponent.teamIndex,
                         impactEffect = EffectCatalog.FindEffectIndexFromPrefab(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Merc/ImpactMercAssaulter.prefab").WaitForCompletion())
                     }.Fire();
-                    bool flag = this.animator.GetBool("isMoving");
-                    bool flag2 = this.animator.GetBool("isGrounded");
-                    if (!flag && flag2)
+                    bool isMoving = this.animator.GetBool("isMoving");
+                    bool isGrounded = this.animator.GetBool("isGrounded");
+                    if (!isMoving && isGrounded)
                     {
                         // The swing is played at one fifth of the duration (0.4 s) so it finishes
                         // quickly as the state ends.
-                        this.PlayCrossfade("FullBody, Override", "GroundLight3", "GroundLight.playbackRate", duration / 5, 0.05f); ;
+                        this.PlayCrossfade("FullBody, Override", "GroundLight3", "GroundLight.playbackRate", duration / 5, 0.05f);
                     }
                     else
                     {
-                        this.PlayCrossfade("Gesture, Additive", "GroundLight3", "GroundLight.playbackRate", duration / 5, 0.05f); ;
+                        this.PlayCrossfade("Gesture, Additive", "GroundLight3", "GroundLight.playbackRate", duration / 5, 0.05f);
                         this.PlayCrossfade("Gesture, Override", "GroundLight3", "GroundLight.playbackRate", duration / 5, 0.05f);
                     }
                     outer.SetNextStateToMain();
