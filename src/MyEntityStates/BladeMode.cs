@@ -78,18 +78,18 @@ namespace RandomSkills.MyEntityStates
                         PlayCrossfade("Gesture, Override", "GroundLight2", "GroundLight.playbackRate", maxCooldown, 0.05f);
                     }
                     Util.PlaySound(EntityStates.Merc.Weapon.GroundLight2.slash1Sound, base.gameObject);
-                    Transform transform2 = FindModelChild("GroundLight2");
-                    if ((bool)transform2)
+                    Transform groundLight2 = FindModelChild("GroundLight2");
+                    if (groundLight2)
                     {
                         // The effect is parented to the model child so it follows the blade as the
                         // body turns.
-                        swingEffectInstance = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Merc/MercSwordSlash.prefab").WaitForCompletion(), transform2);
-                        ScaleParticleSystemDuration component2 = swingEffectInstance.GetComponent<ScaleParticleSystemDuration>();
-                        if ((bool)component2)
+                        swingEffectInstance = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Merc/MercSwordSlash.prefab").WaitForCompletion(), groundLight2);
+                        ScaleParticleSystemDuration durationScaler2 = swingEffectInstance.GetComponent<ScaleParticleSystemDuration>();
+                        if (durationScaler2)
                         {
                             // Keeps the particle length at its authored value instead of
                             // stretching it to the short swing.
-                            component2.newDuration = component2.initialDuration;
+                            durationScaler2.newDuration = durationScaler2.initialDuration;
                         }
                     }
                     break;
@@ -101,16 +101,16 @@ namespace RandomSkills.MyEntityStates
                         PlayCrossfade("Gesture, Override", "GroundLight3", "GroundLight.playbackRate", maxCooldown, 0.05f);
                     }
                     Util.PlaySound(EntityStates.Merc.Weapon.GroundLight2.slash3Sound, base.gameObject);
-                    Transform transform3 = FindModelChild("GroundLight3");
-                    if ((bool)transform3)
+                    Transform groundLight3 = FindModelChild("GroundLight3");
+                    if (groundLight3)
                     {
                         // The third swing uses the combo finisher effect, which sets it apart from
                         // the other two.
-                        swingEffectInstance = UnityEngine.Object.Instantiate(EntityStates.Merc.Weapon.GroundLight2.comboFinisherSwingEffectPrefab, transform3);
-                        ScaleParticleSystemDuration component3 = swingEffectInstance.GetComponent<ScaleParticleSystemDuration>();
-                        if ((bool)component3)
+                        swingEffectInstance = UnityEngine.Object.Instantiate(EntityStates.Merc.Weapon.GroundLight2.comboFinisherSwingEffectPrefab, groundLight3);
+                        ScaleParticleSystemDuration durationScaler3 = swingEffectInstance.GetComponent<ScaleParticleSystemDuration>();
+                        if (durationScaler3)
                         {
-                            component3.newDuration = component3.initialDuration;
+                            durationScaler3.newDuration = durationScaler3.initialDuration;
                         }
                     }
                     break;
@@ -122,14 +122,14 @@ namespace RandomSkills.MyEntityStates
                         PlayCrossfade("Gesture, Override", "GroundLight1", "GroundLight.playbackRate", maxCooldown, 0.05f);
                     }
                     Util.PlaySound(EntityStates.Merc.Weapon.GroundLight2.slash1Sound, base.gameObject);
-                    Transform transform = FindModelChild("GroundLight1");
-                    if ((bool)transform)
+                    Transform groundLight1 = FindModelChild("GroundLight1");
+                    if (groundLight1)
                     {
-                        swingEffectInstance = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Merc/MercSwordSlash.prefab").WaitForCompletion(), transform);
-                        ScaleParticleSystemDuration component = swingEffectInstance.GetComponent<ScaleParticleSystemDuration>();
-                        if ((bool)component)
+                        swingEffectInstance = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Merc/MercSwordSlash.prefab").WaitForCompletion(), groundLight1);
+                        ScaleParticleSystemDuration durationScaler1 = swingEffectInstance.GetComponent<ScaleParticleSystemDuration>();
+                        if (durationScaler1)
                         {
-                            component.newDuration = component.initialDuration;
+                            durationScaler1.newDuration = durationScaler1.initialDuration;
                         }
                     }
                     break;
