@@ -162,10 +162,9 @@ namespace RandomSkills.MyEntityStates
         {
             // Only the effect from the latest swing is kept in swingEffectInstance; earlier
             // instances are not destroyed here.
-            CameraTargetParams.AimRequest aimRequest = this.aimRequest;
-            if (aimRequest != null)
+            if (this.aimRequest != null)
             {
-                aimRequest.Dispose();
+                this.aimRequest.Dispose();
             }
             if (swingEffectInstance)
             {

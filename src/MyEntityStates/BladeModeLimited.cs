@@ -158,10 +158,9 @@ namespace RandomSkills.MyEntityStates
 
         public override void OnExit()
         {
-            CameraTargetParams.AimRequest aimRequest = this.aimRequest;
-            if (aimRequest != null)
+            if (this.aimRequest != null)
             {
-                aimRequest.Dispose();
+                this.aimRequest.Dispose();
             }
             if (swingEffectInstance)
             {
