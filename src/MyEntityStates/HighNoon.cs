@@ -33,10 +33,10 @@ namespace RandomSkills.MyEntityStates
                 // every charge tick so the pose never lapses mid-skill.
                 base.characterBody.SetAimTimer(2f);
             base.OnEnter();
-            Transform transform2 = base.FindModelChild("SpinningPistolFX");
-            if (transform2)
+            Transform spinningPistolFX = base.FindModelChild("SpinningPistolFX");
+            if (spinningPistolFX)
             {
-                transform2.gameObject.SetActive(true);
+                spinningPistolFX.gameObject.SetActive(true);
             }
             // Slow50 lasts for the whole state; OnExit removes it, so any path out of this state
             // must still go through OnExit.
@@ -75,10 +75,10 @@ namespace RandomSkills.MyEntityStates
                         // every betweenShots instead of waiting for skill1 presses.
                         fanTheHammer = true;
                     }
-                    Transform transform2 = base.FindModelChild("SpinningPistolFX");
-                    if (transform2)
+                    Transform spinningPistolFX = base.FindModelChild("SpinningPistolFX");
+                    if (spinningPistolFX)
                     {
-                        transform2.gameObject.SetActive(false);
+                        spinningPistolFX.gameObject.SetActive(false);
                     }
                     this.PlayAnimation("Gesture, Additive", "FireSideWeapon", "FireSideWeapon.playbackRate", this.betweenShots);
                     base.characterBody.SetAimTimer(2f);
@@ -144,7 +144,7 @@ namespace RandomSkills.MyEntityStates
                 aimVector = aimRay.direction,
                 minSpread = 0f,
                 maxSpread = 0f,
-                bulletCount = (uint)1,
+                bulletCount = 1,
                 damage = damageStat * charge / 10f,
                 force = 0f,
                 falloffModel = BulletAttack.FalloffModel.None,
