@@ -41,10 +41,10 @@ namespace RandomSkills.MyEntityStates
 			}
 			base.PlayCrossfade("Gesture, Override", "PrepAirstrike", 0.1f);
 			base.PlayCrossfade("Gesture, Additive", "PrepAirstrike", 0.1f);
-			Transform transform = base.FindModelChild(SetupAirstrike.effectMuzzleString);
-			if (transform)
+			Transform effectMuzzle = base.FindModelChild(SetupAirstrike.effectMuzzleString);
+			if (effectMuzzle)
 			{
-				this.effectMuzzleInstance = UnityEngine.Object.Instantiate<GameObject>(SetupAirstrike.effectMuzzlePrefab, transform);
+				this.effectMuzzleInstance = UnityEngine.Object.Instantiate<GameObject>(SetupAirstrike.effectMuzzlePrefab, effectMuzzle);
 			}
 			Util.PlaySound(SetupAirstrike.enterSoundString, base.gameObject);
 			Util.PlaySound("Play_captain_shift_active_loop", base.gameObject);
@@ -58,18 +58,18 @@ namespace RandomSkills.MyEntityStates
 		{
 			// The previous placement flag is read here but nothing uses it; placement is
 			// recomputed from false each tick.
-			bool flag = this.goodPlacement;
+			bool hadGoodPlacement = this.goodPlacement;
 			this.goodPlacement = false;
 			this.areaIndicatorInstance.SetActive(true);
 			if (this.areaIndicatorInstance)
 			{
-				float num = Main.BarrageRange.Value;
-				float num2 = 0f;
+				float maxDistance = Main.BarrageRange.Value;
+				float extraRaycastDistance = 0f;
 				Ray aimRay = base.GetAimRay();
 				RaycastHit raycastHit;
 				// The extra distance returned by the camera-adjusted ray is added to the range so
 				// the reach is measured from the character rather than the camera.
-				if (Physics.Raycast(CameraRigController.ModifyAimRayIfApplicable(aimRay, base.gameObject, out num2), out raycastHit, num + num2, LayerIndex.entityPrecise.mask | LayerIndex.world.mask))
+				if (Physics.Raycast(CameraRigController.ModifyAimRayIfApplicable(aimRay, base.gameObject, out extraRaycastDistance), out raycastHit, maxDistance + extraRaycastDistance, LayerIndex.entityPrecise.mask | LayerIndex.world.mask))
 				{
 					this.areaIndicatorInstance.transform.position = raycastHit.point;
 					this.areaIndicatorInstance.transform.up = raycastHit.normal;
@@ -119,10 +119,10 @@ namespace RandomSkills.MyEntityStates
 
 		private void fire()
         {
-			GameObject original = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Captain/CaptainAirstrikeProjectile1.prefab").WaitForCompletion();
+			GameObject airstrikePrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Captain/CaptainAirstrikeProjectile1.prefab").WaitForCompletion();
 			// Each shot lands at a random offset of up to the configured range on the world X and
 			// Z axes around the indicator, pointing straight down.
-			ProjectileManager.instance.FireProjectile(original, this.areaIndicatorInstance.transform.position + Vector3.left * UnityEngine.Random.Range(-1 * Main.BarrageRandomRange.Value,Main.BarrageRandomRange.Value) + Vector3.forward * UnityEngine.Random.Range(-1 * Main.BarrageRandomRange.Value, Main.BarrageRandomRange.Value), Util.QuaternionSafeLookRotation(Vector3.down), base.gameObject, damageStat * Main.BarrageDamage.Value, 300f, Util.CheckRoll(this.critStat, base.characterBody.master), DamageColorIndex.Default, null, 0f);
+			ProjectileManager.instance.FireProjectile(airstrikePrefab, this.areaIndicatorInstance.transform.position + Vector3.left * UnityEngine.Random.Range(-1 * Main.BarrageRandomRange.Value,Main.BarrageRandomRange.Value) + Vector3.forward * UnityEngine.Random.Range(-1 * Main.BarrageRandomRange.Value, Main.BarrageRandomRange.Value), Util.QuaternionSafeLookRotation(Vector3.down), base.gameObject, damageStat * Main.BarrageDamage.Value, 300f, Util.CheckRoll(this.critStat, base.characterBody.master), DamageColorIndex.Default, null, 0f);
 
 		}
 
