@@ -28,10 +28,10 @@ namespace RandomSkills.MyEntityStates
             this.modelTransform = base.GetModelTransform();
             if (this.modelTransform)
             {
-                ChildLocator component = this.modelTransform.GetComponent<ChildLocator>();
-                if (component)
+                ChildLocator childLocator = this.modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    this.laserEffectInstance = UnityEngine.Object.Instantiate<GameObject>(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Engi/LaserEngiTurret.prefab").WaitForCompletion(), component.FindChild("MuzzlePistol").position, component.FindChild("MuzzlePistol").rotation, component.FindChild("MuzzlePistol"));
+                    this.laserEffectInstance = UnityEngine.Object.Instantiate<GameObject>(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Engi/LaserEngiTurret.prefab").WaitForCompletion(), childLocator.FindChild("MuzzlePistol").position, childLocator.FindChild("MuzzlePistol").rotation, childLocator.FindChild("MuzzlePistol"));
                     // FixedUpdate moves this end transform without a null check, so the effect
                     // prefab must have a "LaserEnd" child and the model must have a ChildLocator.
                     this.laserEffectInstanceEndTransform = laserEffectInstance.GetComponent<ChildLocator>().FindChild("LaserEnd");
@@ -54,8 +54,8 @@ namespace RandomSkills.MyEntityStates
                     origin = this.aimRay.origin,
                     aimVector = this.aimRay.direction,
                     muzzleName = muzzleName,
-                    minSpread = 00f,
-                    maxSpread = 00f,
+                    minSpread = 0f,
+                    maxSpread = 0f,
                     damage = 0.7f * this.damageStat,
                     procCoefficient = 0.4f,
                     force = 0f,
@@ -90,17 +90,17 @@ namespace RandomSkills.MyEntityStates
 
                 if (timer >= duration)
                 {
-                    Vector3 vector;
-                    RaycastHit raycastHit2;
+                    Vector3 pullPoint;
+                    RaycastHit pullHit;
                     // The pull point uses a 9 unit cast against world geometry only, so it stops
                     // at walls but passes through enemies.
-                    if (Util.CharacterRaycast(base.gameObject, base.GetAimRay(), out raycastHit2, 9f, LayerIndex.world.mask, QueryTriggerInteraction.UseGlobal))
+                    if (Util.CharacterRaycast(base.gameObject, base.GetAimRay(), out pullHit, 9f, LayerIndex.world.mask, QueryTriggerInteraction.UseGlobal))
                     {
-                        vector = raycastHit2.point;
+                        pullPoint = pullHit.point;
                     }
                     else
                     {
-                        vector = base.GetAimRay().direction * 9f + base.GetAimRay().origin;
+                        pullPoint = base.GetAimRay().direction * 9f + base.GetAimRay().origin;
                     }
                     // Forces are applied only on the server; clients just update the visual beam
                     // end.
@@ -112,16 +112,16 @@ namespace RandomSkills.MyEntityStates
                         // every direction around the pull point within 10 units.
                         bullseyeSearch.maxAngleFilter = 1000f;
                         bullseyeSearch.maxDistanceFilter = 10;
-                        bullseyeSearch.searchOrigin = vector;
+                        bullseyeSearch.searchOrigin = pullPoint;
                         bullseyeSearch.sortMode = BullseyeSearch.SortMode.Distance;
                         bullseyeSearch.filterByLoS = false;
                         bullseyeSearch.RefreshCandidates();
                         bullseyeSearch.FilterOutGameObject(base.gameObject);
                         // Distinct by entity keeps a body with several hurtboxes from being pulled
                         // more than once per tick.
-                        IEnumerable<HurtBox> enumerable = bullseyeSearch.GetResults().Where(Util.IsValid).Distinct(default(HurtBox.EntityEqualityComparer));
+                        IEnumerable<HurtBox> hurtBoxes = bullseyeSearch.GetResults().Where(Util.IsValid).Distinct(default(HurtBox.EntityEqualityComparer));
                         TeamIndex team = base.GetTeam();
-                        foreach (HurtBox hurtBox in enumerable)
+                        foreach (HurtBox hurtBox in hurtBoxes)
                         {
                             if (FriendlyFireManager.ShouldSplashHitProceed(hurtBox.healthComponent, team))
                             {
@@ -132,17 +132,17 @@ namespace RandomSkills.MyEntityStates
 
                                     Debug.Log("body name = " + body.name);
 
-                                    Vector3 a = hurtBox.transform.position - vector;
+                                    Vector3 toBody = hurtBox.transform.position - pullPoint;
 
-                                    float magnitude = a.magnitude;
+                                    float magnitude = toBody.magnitude;
                                     // Dividing by the magnitude yields NaN when a hurtbox sits
                                     // exactly on the pull point, since the magnitude is zero.
-                                    Vector3 normalized = a / magnitude;
-                                    float num = 1f;
+                                    Vector3 normalized = toBody / magnitude;
+                                    float mass = 1f;
                                     if (body.characterMotor)
                                     {
                                         Debug.Log("found motor");
-                                        num = body.characterMotor.mass;
+                                        mass = body.characterMotor.mass;
                                         // Existing velocity is zeroed so the pull fully replaces
                                         // the target's current motion instead of adding to it.
                                         body.characterMotor.velocity *= 0f;
@@ -150,7 +150,7 @@ namespace RandomSkills.MyEntityStates
                                     else if (body.rigidbody)
                                     {
                                         Debug.Log("found rigid motor");
-                                        num = body.rigidbody.mass;
+                                        mass = body.rigidbody.mass;
                                         body.rigidbody.velocity *= 0f;
                                     }
                                     Debug.Log("triggering recalc stats");
@@ -162,21 +162,21 @@ namespace RandomSkills.MyEntityStates
                                     float acceleration = body.acceleration;
 
                                     Debug.Log("calculating force");
-                                    Vector3 vectorz = normalized;
+                                    Vector3 pullVelocity = normalized;
 
                                     // The launch speed is the speed that travels the target's
                                     // distance against a deceleration equal to its acceleration;
                                     // the negative sign flips the direction from away-from-point
                                     // to toward it.
-                                    float num2 =
+                                    float pullSpeed =
                                         Trajectory.CalculateInitialYSpeedForHeight(
                                             Mathf.Abs(0f - magnitude), -acceleration) * Mathf.Sign(0f - magnitude);
-                                    vectorz *= num2;
+                                    pullVelocity *= pullSpeed;
 
                                     Debug.Log("applying force");
                                     // The speed is multiplied by mass, so every body ends up
                                     // moving at the same speed whatever its mass.
-                                    hurtBox.healthComponent.TakeDamageForce(vectorz * num, true, true);
+                                    hurtBox.healthComponent.TakeDamageForce(pullVelocity * mass, true, true);
                                     Debug.Log("Done.");
 
                                 }
