@@ -57,13 +57,13 @@ namespace RandomSkills.MyEntityStates
                 FireBullet("MuzzleRight");
             }
         }
-        private void FireBullet(string v)
+        private void FireBullet(string muzzleName)
         {
             aimRay = base.GetAimRay();
             Util.PlaySound(EntityStates.Commando.CommandoWeapon.FirePistol2.firePistolSoundString, base.gameObject);
             if (EntityStates.Commando.CommandoWeapon.FirePistol2.muzzleEffectPrefab)
             {
-                EffectManager.SimpleMuzzleFlash(EntityStates.Commando.CommandoWeapon.FirePistol2.muzzleEffectPrefab, base.gameObject, v, false);
+                EffectManager.SimpleMuzzleFlash(EntityStates.Commando.CommandoWeapon.FirePistol2.muzzleEffectPrefab, base.gameObject, muzzleName, false);
             }
             base.AddRecoil(-0.4f * EntityStates.Commando.CommandoWeapon.FirePistol2.recoilAmplitude, -0.8f * EntityStates.Commando.CommandoWeapon.FirePistol2.recoilAmplitude, -0.3f * EntityStates.Commando.CommandoWeapon.FirePistol2.recoilAmplitude, 0.3f * EntityStates.Commando.CommandoWeapon.FirePistol2.recoilAmplitude);
             // Bloom is added before the bullet so maxSpread, three times the current bloom angle,
@@ -85,7 +85,7 @@ namespace RandomSkills.MyEntityStates
                     procCoefficient = 0.4f,
                     force = EntityStates.Commando.CommandoWeapon.FirePistol2.force,
                     tracerEffectPrefab = EntityStates.Commando.CommandoWeapon.FirePistol2.tracerEffectPrefab,
-                    muzzleName = v,
+                    muzzleName = muzzleName,
                     hitEffectPrefab = EntityStates.Commando.CommandoWeapon.FirePistol2.hitEffectPrefab,
                     isCrit = Util.CheckRoll(critStat, characterBody.master),
                     radius = 0.1f,
@@ -93,7 +93,7 @@ namespace RandomSkills.MyEntityStates
                 }.Fire();
             }
         }
-        private void FireBullet2()
+        private void FireChargedShot()
         {
             this.aimRay = base.GetAimRay();
             PlayAnimation("Gesture, Additive", "FireFMJ", "FireFMJ.playbackRate", duration);
@@ -191,7 +191,7 @@ namespace RandomSkills.MyEntityStates
             // for this press, and the state ends once the current small shot's interval is up.
             if(!inputBank.skill1.down && hasCharged)
             {
-                FireBullet2();
+                FireChargedShot();
                 outer.SetNextStateToMain();
             }
             else if (!inputBank.skill1.down && fixedAge >= duration)
