@@ -73,8 +73,8 @@ namespace RandomSkills.MyEntityStates
             // Below 10 stacks, each shot has a 40% chance to add a 3 s Overheat stack. At 10 or
             // more, every shot burns the user for 5% of max health and still adds a stack, so
             // holding the trigger keeps the self-damage going.
-            float num = base.characterBody.GetBuffCount(RoR2Content.Buffs.Overheat);
-            if (num < 10)
+            float overheatCount = base.characterBody.GetBuffCount(RoR2Content.Buffs.Overheat);
+            if (overheatCount < 10)
             {
                 if (Util.CheckRoll(40))
                 {
@@ -112,7 +112,7 @@ namespace RandomSkills.MyEntityStates
                     aimVector = this.aimRay.direction,
                     minSpread = 0f,
                     maxSpread = 0f,
-                    damage = (0.6f * this.damageStat) * (1f + Mathf.Min(10, num) * 0.1f),
+                    damage = (0.6f * this.damageStat) * (1f + Mathf.Min(10, overheatCount) * 0.1f),
                     procCoefficient = 0.2f,
                     force = 0f,
                     muzzleName = "MuzzleNailgun",
