@@ -42,18 +42,18 @@ namespace RandomSkills.MyEntityStates
             base.OnEnter();
             Util.PlaySound(beginSoundString, base.gameObject);
             modelTransform = GetModelTransform();
-            if ((bool)modelTransform)
+            if (modelTransform)
             {
                 characterModel = modelTransform.GetComponent<CharacterModel>();
                 hurtboxGroup = modelTransform.GetComponent<HurtBoxGroup>();
             }
-            if ((bool)characterModel)
+            if (characterModel)
             {
                 // Counters rather than flags, so OnExit must decrement exactly what is incremented
                 // here.
                 characterModel.invisibilityCount++;
             }
-            if ((bool)hurtboxGroup)
+            if (hurtboxGroup)
             {
                 hurtboxGroup.hurtBoxesDeactivatorCounter++;
             }
@@ -79,11 +79,11 @@ namespace RandomSkills.MyEntityStates
             huntressTracker = GetComponent<HuntressTracker>();
             // When a tracker component exists, its target replaces the search result, even if it
             // has none.
-            if ((bool)huntressTracker)
+            if (huntressTracker)
             {
                 hurtBox = huntressTracker.GetTrackingTarget();
             }
-            if ((bool)hurtBox)
+            if (hurtBox)
             {
                 // Set velocity to nothing, so you don't move where the blinkvector isn't.
                 base.characterMotor.velocity = Vector3.zero;
@@ -109,7 +109,7 @@ namespace RandomSkills.MyEntityStates
         {
             base.FixedUpdate();
             stopwatch += Time.fixedDeltaTime;
-            if ((bool)base.characterMotor && (bool)base.characterDirection)
+            if (base.characterMotor && base.characterDirection)
             {
                 // Homing dash: if the target is 30 units away and duration is 0.5, the body moves
                 // 60 units/s.
@@ -126,13 +126,13 @@ namespace RandomSkills.MyEntityStates
                 }
                 // Touching any enemy hurtbox within body radius plus 2.5 ends the dash early with
                 // a back flip.
-                Collider[] array = Physics.OverlapSphere(transform.position, base.characterBody.radius + 2.5f, LayerIndex.entityPrecise.mask);
-                for (int i = 0; i < array.Length; i++)
+                Collider[] colliders = Physics.OverlapSphere(transform.position, base.characterBody.radius + 2.5f, LayerIndex.entityPrecise.mask);
+                for (int i = 0; i < colliders.Length; i++)
                 {
-                    HurtBox component = array[i].GetComponent<HurtBox>();
+                    HurtBox hurtBox = colliders[i].GetComponent<HurtBox>();
                     // Skips colliders without a hurtbox, the dasher's own hurtboxes, and same-team
                     // ones.
-                    if (!((bool)component) || !(component.healthComponent != base.healthComponent) || !(component.teamIndex != GetTeam()))
+                    if (!hurtBox || !(hurtBox.healthComponent != base.healthComponent) || !(hurtBox.teamIndex != GetTeam()))
                     {
                         continue;
                     }
@@ -156,7 +156,7 @@ namespace RandomSkills.MyEntityStates
                 Util.PlaySound(endSoundString, base.gameObject);
                 CreateBlinkEffect(Util.GetCorePosition(base.gameObject));
                 modelTransform = GetModelTransform();
-                if ((bool)modelTransform)
+                if (modelTransform)
                 {
                     TemporaryOverlay temporaryOverlay = modelTransform.gameObject.AddComponent<TemporaryOverlay>();
                     temporaryOverlay.duration = 0.6f;
@@ -174,11 +174,11 @@ namespace RandomSkills.MyEntityStates
                     temporaryOverlay2.AddToCharacerModel(modelTransform.GetComponent<CharacterModel>());
                 }
             }
-            if ((bool)characterModel)
+            if (characterModel)
             {
                 characterModel.invisibilityCount--;
             }
-            if ((bool)hurtboxGroup)
+            if (hurtboxGroup)
             {
                 hurtboxGroup.hurtBoxesDeactivatorCounter--;
             }
