@@ -40,25 +40,25 @@ namespace RandomSkills.MyEntityStates
             modelTransform = GetModelTransform();
             animator = GetModelAnimator();
             Util.PlayAttackSpeedSound(ThrowGlaive.attackSoundString, gameObject, attackSpeedStat);
-            if ((bool)base.characterMotor && ThrowGlaive.smallHopStrength != 0f)
+            if (base.characterMotor && ThrowGlaive.smallHopStrength != 0f)
             {
                 base.characterMotor.velocity.y = ThrowGlaive.smallHopStrength;
             }
             PlayAnimation("FullBody, Override", "ThrowGlaive", "ThrowGlaive.playbackRate", duration);
-            if ((bool)modelTransform)
+            if (modelTransform)
             {
                 childLocator = modelTransform.GetComponent<ChildLocator>();
-                if ((bool)childLocator)
+                if (childLocator)
                 {
-                    Transform transform = childLocator.FindChild("HandR");
-                    if ((bool)transform && (bool)ThrowGlaive.chargePrefab)
+                    Transform handTransform = childLocator.FindChild("HandR");
+                    if (handTransform && ThrowGlaive.chargePrefab)
                     {
-                        chargeEffect = GameObject.Instantiate(ThrowGlaive.chargePrefab, transform.position, transform.rotation);
-                        chargeEffect.transform.parent = transform;
+                        chargeEffect = GameObject.Instantiate(ThrowGlaive.chargePrefab, handTransform.position, handTransform.rotation);
+                        chargeEffect.transform.parent = handTransform;
                     }
                 }
             }
-            if ((bool)base.characterBody)
+            if (base.characterBody)
             {
                 base.characterBody.SetAimTimer(duration);
             }
@@ -72,7 +72,7 @@ namespace RandomSkills.MyEntityStates
             // Counts maxSpin down once per tick while the animation's fire curve is positive.
             if (animator.GetFloat("ThrowGlaive.fire") > 0f && maxSpin>0f)
             {
-                if ((bool)chargeEffect)
+                if (chargeEffect)
                 {
                     Destroy(chargeEffect);
                 }
@@ -131,7 +131,7 @@ namespace RandomSkills.MyEntityStates
         public override void OnExit()
         {
             base.OnExit();
-            if ((bool)chargeEffect)
+            if (chargeEffect)
             {
                 Destroy(chargeEffect);
             }
