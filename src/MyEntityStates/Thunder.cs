@@ -51,17 +51,17 @@ namespace RandomSkills.MyEntityStates
         {
             // The previous placement is kept so the crosshair override is replaced only when
             // placement changes.
-            bool flag = goodPlacement;
+            bool hadGoodPlacement = goodPlacement;
             goodPlacement = false;
             areaIndicatorInstance.SetActive(true);
             if (areaIndicatorInstance)
             {
-                float num = PrepWall.maxDistance;
-                float num2 = 0f;
+                float maxDistance = PrepWall.maxDistance;
+                float extraRaycastDistance = 0f;
                 Ray aimRay = GetAimRay();
                 // The extra distance from the camera adjustment is added to the max range, so a
                 // camera offset does not shorten the reach.
-                if (Physics.Raycast(CameraRigController.ModifyAimRayIfApplicable(aimRay, base.gameObject, out num2), out var raycastHit, num + num2, LayerIndex.world.mask))
+                if (Physics.Raycast(CameraRigController.ModifyAimRayIfApplicable(aimRay, base.gameObject, out extraRaycastDistance), out var raycastHit, maxDistance + extraRaycastDistance, LayerIndex.world.mask))
                 {
                     areaIndicatorInstance.transform.position = raycastHit.point;
                     areaIndicatorInstance.transform.up = raycastHit.normal;
@@ -70,7 +70,7 @@ namespace RandomSkills.MyEntityStates
                     // PrepWall.maxSlopeAngle; a miss leaves it bad.
                     goodPlacement = Vector3.Angle(Vector3.up, raycastHit.normal) < PrepWall.maxSlopeAngle;
                 }
-                if (flag != goodPlacement || crosshairOverrideRequest == null)
+                if (hadGoodPlacement != goodPlacement || crosshairOverrideRequest == null)
                 {
                     // The old override is released before a new one is requested. On the first
                     // call it is null.
@@ -108,7 +108,7 @@ namespace RandomSkills.MyEntityStates
                     PlayAnimation("Gesture, Additive", "FireWall");
                     Util.PlaySound(PrepWall.fireSoundString, base.gameObject);
                     // Damage and the visual strikes are spawned only by the authority.
-                    if ((bool)areaIndicatorInstance && base.isAuthority)
+                    if (areaIndicatorInstance && base.isAuthority)
                     {
                         EffectManager.SimpleMuzzleFlash(FlyUpState.muzzleflashEffect, base.gameObject, "MuzzleLeft", true);
                         EffectManager.SimpleMuzzleFlash(FlyUpState.muzzleflashEffect, base.gameObject, "MuzzleRight", true);
@@ -135,21 +135,21 @@ namespace RandomSkills.MyEntityStates
                         // timer of up to 0.3 s, so the impacts land staggered.
                         for (int i = 0; i < 5; i++)
                         {
-                            Vector3 vector2 = position + (Vector3.left * Random.Range(-10, 10)) + (Vector3.forward * Random.Range(-10, 10));
-                            GameObject gameObject = Object.Instantiate(LegacyResourcesAPI.Load<GameObject>("Prefabs/NetworkedObjects/GenericDelayBlast"), vector2, Quaternion.identity);
-                            gameObject.transform.localScale = new Vector3(10, 10, 10);
-                            DelayBlast component = gameObject.GetComponent<DelayBlast>();
-                            component.position = vector2;
-                            component.baseDamage = 0;
-                            component.baseForce = 0;
-                            component.attacker = base.gameObject;
-                            component.radius = 5;
-                            component.procCoefficient = 0;
-                            component.maxTimer = Random.Range(0f, 0.3f);
-                            component.falloffModel = BlastAttack.FalloffModel.None;
-                            component.damageType = DamageType.AOE;
-                            component.explosionEffect = LegacyResourcesAPI.Load<GameObject>("prefabs/effects/impacteffects/LightningStrikeImpact");
-                            component.delayEffect = LegacyResourcesAPI.Load<GameObject>("");
+                            Vector3 strikePosition = position + (Vector3.left * Random.Range(-10, 10)) + (Vector3.forward * Random.Range(-10, 10));
+                            GameObject delayBlastObject = Object.Instantiate(LegacyResourcesAPI.Load<GameObject>("Prefabs/NetworkedObjects/GenericDelayBlast"), strikePosition, Quaternion.identity);
+                            delayBlastObject.transform.localScale = new Vector3(10, 10, 10);
+                            DelayBlast delayBlast = delayBlastObject.GetComponent<DelayBlast>();
+                            delayBlast.position = strikePosition;
+                            delayBlast.baseDamage = 0;
+                            delayBlast.baseForce = 0;
+                            delayBlast.attacker = base.gameObject;
+                            delayBlast.radius = 5;
+                            delayBlast.procCoefficient = 0;
+                            delayBlast.maxTimer = Random.Range(0f, 0.3f);
+                            delayBlast.falloffModel = BlastAttack.FalloffModel.None;
+                            delayBlast.damageType = DamageType.AOE;
+                            delayBlast.explosionEffect = LegacyResourcesAPI.Load<GameObject>("prefabs/effects/impacteffects/LightningStrikeImpact");
+                            delayBlast.delayEffect = LegacyResourcesAPI.Load<GameObject>("");
                         }
                     }
                 }
