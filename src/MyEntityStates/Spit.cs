@@ -52,8 +52,8 @@ namespace RandomSkills.MyEntityStates
                 search.RefreshCandidates();
                 // This removes the caster from the results so it never targets itself.
                 search.FilterOutGameObject(gameObject);
-                List<HurtBox> list = search.GetResults().ToList();
-                for (int i = 0; i < list.Count; i++)
+                List<HurtBox> targets = search.GetResults().ToList();
+                for (int i = 0; i < targets.Count; i++)
                 {
                     // Each target gets its own orb, and with zero bounces none of them chains.
                     // Damage is body damage times SpitDamage, so 12 damage with a coefficient of 2
@@ -76,13 +76,13 @@ namespace RandomSkills.MyEntityStates
                     // exists; otherwise the hit is Generic.
                     lightningOrb.damageType = (crocoDamageTypeController ? crocoDamageTypeController.GetDamageType() : DamageType.Generic);
                     // The index is always in range; this only skips null hurtbox entries.
-                    HurtBox hurtBox = list.ElementAtOrDefault(i);
+                    HurtBox hurtBox = targets.ElementAtOrDefault(i);
                     if (hurtBox)
                     {
                         // The muzzle is looked up once per target and needs the model to have a
                         // ChildLocator.
-                        Transform transform = GetModelTransform().GetComponent<ChildLocator>().FindChild(muzzleName);
-                        lightningOrb.origin = transform.position;
+                        Transform muzzleTransform = GetModelTransform().GetComponent<ChildLocator>().FindChild(muzzleName);
+                        lightningOrb.origin = muzzleTransform.position;
                         lightningOrb.target = hurtBox;
                         OrbManager.instance.AddOrb(lightningOrb);
                     }
