@@ -15,10 +15,10 @@ namespace RandomSkills.MyEntityStates
         {
             base.OnEnter();
             base.PlayAnimation("FullBody, Override", "FireArrowRain");
-            var m = GetAimRay().direction;
+            var aimDirection = GetAimRay().direction;
             // Backward push of 15 along the reversed aim plus 30 straight up; aiming downward
             // makes the aim's vertical part add to the upward launch.
-            Vector3 amount = -m * 15f + Vector3.up * 30f;
+            Vector3 amount = -aimDirection * 15f + Vector3.up * 30f;
             base.characterMotor.velocity = amount;
             // The loop runs once; its body is a single effect spawn.
             for (int i = 0; i < 1; i++)
