@@ -31,13 +31,13 @@ namespace RandomSkills.MyEntityStates
             // Both prefabs are shared game assets; the scale and explosion changes below persist
             // on them for every later use, including the base game's own grenade.
             GameObject prefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Commando/CommandoGrenadeProjectile.prefab").WaitForCompletion();
-            GameObject prefab2 = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Croco/CrocoLeapAcid.prefab").WaitForCompletion();
+            GameObject acidPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Croco/CrocoLeapAcid.prefab").WaitForCompletion();
             // Tripling the acid child's scale enlarges the spawned pool.
-            prefab2.transform.localScale = new Vector3(3, 3, 3);
+            acidPrefab.transform.localScale = new Vector3(3, 3, 3);
             prefab.GetComponent<ProjectileImpactExplosion>().childrenCount = 1;
             // Coefficient 1 gives the acid child the grenade's full damage of 30x damageStat.
             prefab.GetComponent<ProjectileImpactExplosion>().childrenDamageCoefficient = 1;
-            prefab.GetComponent<ProjectileImpactExplosion>().childrenProjectilePrefab = prefab2;
+            prefab.GetComponent<ProjectileImpactExplosion>().childrenProjectilePrefab = acidPrefab;
             // Zero lifetime after impact makes the grenade explode on contact.
             prefab.GetComponent<ProjectileImpactExplosion>().lifetimeAfterImpact = 0;
             prefab.GetComponent<ProjectileImpactExplosion>().blastRadius = 30;
