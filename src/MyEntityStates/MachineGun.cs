@@ -35,13 +35,13 @@ namespace RandomSkills.MyEntityStates
             PlayAnimation("Gesture Additive, Left", "FirePistol, Left");
             FireBullet("MuzzleLeft");
         }
-        private void FireBullet(string v)
+        private void FireBullet(string muzzleName)
         {
             aimRay = base.GetAimRay();
             Util.PlaySound(EntityStates.Commando.CommandoWeapon.FirePistol2.firePistolSoundString, base.gameObject);
             if (EntityStates.Commando.CommandoWeapon.FirePistol2.muzzleEffectPrefab)
             {
-                EffectManager.SimpleMuzzleFlash(EntityStates.Commando.CommandoWeapon.FirePistol2.muzzleEffectPrefab, base.gameObject, v, false);
+                EffectManager.SimpleMuzzleFlash(EntityStates.Commando.CommandoWeapon.FirePistol2.muzzleEffectPrefab, base.gameObject, muzzleName, false);
             }
             base.AddRecoil(-0.4f * EntityStates.Commando.CommandoWeapon.FirePistol2.recoilAmplitude, -0.8f * EntityStates.Commando.CommandoWeapon.FirePistol2.recoilAmplitude, -0.3f * EntityStates.Commando.CommandoWeapon.FirePistol2.recoilAmplitude, 0.3f * EntityStates.Commando.CommandoWeapon.FirePistol2.recoilAmplitude);
             // Each shot adds bloom and spread is six times the bloom angle, so sustained fire
@@ -61,7 +61,7 @@ namespace RandomSkills.MyEntityStates
                     procCoefficient = 0.4f,
                     force = EntityStates.Commando.CommandoWeapon.FirePistol2.force,
                     tracerEffectPrefab = EntityStates.Commando.CommandoWeapon.FirePistol2.tracerEffectPrefab,
-                    muzzleName = v,
+                    muzzleName = muzzleName,
                     hitEffectPrefab = EntityStates.Commando.CommandoWeapon.FirePistol2.hitEffectPrefab,
                     isCrit = Util.CheckRoll(critStat, characterBody.master),
                     radius = 1f,
