@@ -55,7 +55,7 @@ namespace RandomSkills.MyEntityStates
                         smartCollision = true,
                         maxDistance = 40f,
                         falloffModel = BulletAttack.FalloffModel.Buckshot,
-                        bulletCount = (uint)6,
+                        bulletCount = 6,
                         tracerEffectPrefab = FireGauss.tracerEffectPrefab,
                         hitEffectPrefab = FireGauss.hitEffectPrefab
                     }.Fire();
@@ -89,7 +89,7 @@ namespace RandomSkills.MyEntityStates
                         smartCollision = true,
                         maxDistance = 40f,
                         falloffModel = BulletAttack.FalloffModel.Buckshot,
-                        bulletCount = (uint)6,
+                        bulletCount = 6,
                         tracerEffectPrefab = FireGauss.tracerEffectPrefab,
                         hitEffectPrefab = FireGauss.hitEffectPrefab
                     }.Fire();
