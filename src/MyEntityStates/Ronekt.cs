@@ -23,7 +23,7 @@ namespace RandomSkills.MyEntityStates
             Ray aimRay = base.GetAimRay();
             Transform modelTransform = base.GetModelTransform();
             childLocator = modelTransform.GetComponent<ChildLocator>();
-            Transform transform = childLocator.FindChild("MuzzleRight");
+            Transform muzzleTransform = childLocator.FindChild("MuzzleRight");
             // The shared monster prefab is edited in place, so the radius, upward force and ignite
             // flag carry over to every later use of that prefab, including by other states.
             GameObject prefab = EntityStates.LemurianBruiserMonster.FireMegaFireball.projectilePrefab;
@@ -35,7 +35,7 @@ namespace RandomSkills.MyEntityStates
             // Speed override 60; damage is exactly damageStat.
             if (base.isAuthority)
             {
-                ProjectileManager.instance.FireProjectile(prefab, transform.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat*1f, EntityStates.LemurianBruiserMonster.FireMegaFireball.force, Util.CheckRoll(critStat, base.characterBody.master), DamageColorIndex.Default, null, 60f);
+                ProjectileManager.instance.FireProjectile(prefab, muzzleTransform.position, Util.QuaternionSafeLookRotation(aimRay.direction), base.gameObject, damageStat*1f, EntityStates.LemurianBruiserMonster.FireMegaFireball.force, Util.CheckRoll(critStat, base.characterBody.master), DamageColorIndex.Default, null, 60f);
             }
         }
         public override void FixedUpdate()
