@@ -49,7 +49,7 @@ namespace RandomSkills
                 }
                 base.ProcessJump();
             }
-            else if (hasCharacterMotor && (bool)base.characterBody)
+            else if (hasCharacterMotor && base.characterBody)
             {
                 if (isGliding)
                 {

@@ -70,7 +70,7 @@ namespace RandomSkills
             base.characterMotor.velocity = Vector3.zero;
             // The authority records the start position, and OnSerialize sends it to the other
             // peers. Only the server fires the blast, at that recorded position.
-            if ((bool)base.isAuthority)
+            if (base.isAuthority)
             {
                 blastPosition = base.characterBody.corePosition;
             }
@@ -128,7 +128,7 @@ namespace RandomSkills
             base.FixedUpdate();
             // Only the authority ends the state, so the change reaches the others through the
             // state machine.
-            if (base.fixedAge >= FlyUpState.duration && (bool)base.isAuthority)
+            if (base.fixedAge >= FlyUpState.duration && base.isAuthority)
             {
                 outer.SetNextStateToMain();
             }
