@@ -39,9 +39,9 @@ namespace RandomSkills
 
             // These take the first three SprintEffectController components in component order.
             // ElementAtOrDefault yields null for any index that is absent.
-            JetpackSound = ((Component)base.modelLocator.modelTransform).gameObject.GetComponents<SprintEffectController>().ToList().ElementAtOrDefault(0);
-            Jetpack1 = ((Component)base.modelLocator.modelTransform).gameObject.GetComponents<SprintEffectController>().ToList().ElementAtOrDefault(1);
-            Jetpack2 = ((Component)base.modelLocator.modelTransform).gameObject.GetComponents<SprintEffectController>().ToList().ElementAtOrDefault(2);
+            JetpackSound = base.modelLocator.modelTransform.gameObject.GetComponents<SprintEffectController>().ToList().ElementAtOrDefault(0);
+            Jetpack1 = base.modelLocator.modelTransform.gameObject.GetComponents<SprintEffectController>().ToList().ElementAtOrDefault(1);
+            Jetpack2 = base.modelLocator.modelTransform.gameObject.GetComponents<SprintEffectController>().ToList().ElementAtOrDefault(2);
         }
 
         public override void UpdateAnimationParameters()
@@ -97,18 +97,18 @@ namespace RandomSkills
                 {
                     if (base.characterMotor.velocity.y < base.characterBody.jumpPower * -0.2f)
                     {
-                        Vector3 vector2 = base.characterMotor.moveDirection;
-                        vector2.y = 0f;
-                        float magnitude = vector2.magnitude;
+                        Vector3 moveVector = base.characterMotor.moveDirection;
+                        moveVector.y = 0f;
+                        float magnitude = moveVector.magnitude;
                         if (magnitude > 0f)
                         {
-                            vector2 /= magnitude;
+                            moveVector /= magnitude;
                         }
-                        Vector3 vector3 = vector2 * base.characterBody.moveSpeed * 0f;
-                        vector3.y = base.characterBody.jumpPower * -0.3f;
+                        Vector3 fallVector = moveVector * base.characterBody.moveSpeed * 0f;
+                        fallVector.y = base.characterBody.jumpPower * -0.3f;
                         base.characterMotor.Motor.ForceUnground();
-                        base.characterMotor.velocity += vector3;
-                        base.characterMotor.velocity.y = vector3.y;
+                        base.characterMotor.velocity += fallVector;
+                        base.characterMotor.velocity.y = fallVector.y;
                     }
                 }
             }
