@@ -78,8 +78,7 @@ namespace RandomSkills
 			this.timer += Time.fixedDeltaTime;
 			// The authority tries to fire at most every 0.4 seconds; the timer resets only when a
 			// target is found, so it retries every tick until one is.
-			bool flag = this.timer > 0.4 && base.isAuthority;
-			if (flag) {
+			if (this.timer > 0.4 && base.isAuthority) {
 				LightningOrb lightningOrb = new LightningOrb();
 				lightningOrb.origin = base.characterBody.corePosition;
 				lightningOrb.damageValue = base.characterBody.damage * 1f;
@@ -93,12 +92,10 @@ namespace RandomSkills
 				lightningOrb.lightningType = LightningOrb.LightningType.MageLightning;
 				lightningOrb.damageColorIndex = DamageColorIndex.Default;
 				lightningOrb.range = 15;
-				LightningOrb lightningOrb2 = lightningOrb;
-				HurtBox hurtBox = lightningOrb2.PickNextTarget(base.transform.position);
-				bool flag2 = hurtBox;
-				if (flag2) {
-					lightningOrb2.target = hurtBox;
-					OrbManager.instance.AddOrb(lightningOrb2);
+				HurtBox hurtBox = lightningOrb.PickNextTarget(base.transform.position);
+				if (hurtBox) {
+					lightningOrb.target = hurtBox;
+					OrbManager.instance.AddOrb(lightningOrb);
 					// Each hit takes 0.5 seconds off the age, floored at 0.1, so repeated hits can
 					// hold the dash open well beyond its 0.4 second firing interval.
 					base.fixedAge = Mathf.Max(base.fixedAge - 0.5f, 0.1f);
@@ -128,8 +125,7 @@ namespace RandomSkills
 			this.flyVector = base.GetAimRay().direction;
 			base.FixedUpdate();
 			// Only the authority ends the state, once age reaches the flight duration.
-			bool flag3 = base.fixedAge >= EntityStates.Mage.FlyUpState.duration && base.isAuthority;
-			if (flag3) {
+			if (base.fixedAge >= EntityStates.Mage.FlyUpState.duration && base.isAuthority) {
 				this.outer.SetNextStateToMain();
 			}
 		}
