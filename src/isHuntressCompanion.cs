@@ -49,11 +49,11 @@ namespace RandomSkills
 				// Orbits at 90 degrees per second, one full circle every 4 seconds, at distanceH
 				// out and distanceV up from the parent.
 				Quaternion rotation = Quaternion.AngleAxis(this.timeTracker * 90f, Vector3.up);
-				Vector3 vector = base.transform.parent.position + rotation * Vector3.forward * this.distanceH + Vector3.up * this.distanceV;
+				Vector3 orbitPoint = base.transform.parent.position + rotation * Vector3.forward * this.distanceH + Vector3.up * this.distanceV;
 				Vector3 position = base.gameObject.transform.position;
 				// Moves a fraction of the remaining gap each tick, so the companion eases toward
 				// the orbit point instead of snapping to it.
-				this.rigidMotor.rootMotion += (vector - position) * Time.fixedDeltaTime * 2f;
+				this.rigidMotor.rootMotion += (orbitPoint - position) * Time.fixedDeltaTime * 2f;
 			}
 			// Faces the same way as the owner; owner must be assigned by whoever spawns this.
 			if (this.rigidDirection && this.owner) {
@@ -79,13 +79,13 @@ namespace RandomSkills
 				bullseyeSearch.RefreshCandidates();
 				bullseyeSearch.FilterOutGameObject(this.characterBody.gameObject);
 				// Distinct by entity so a target with several hurtboxes is counted once.
-				List<HurtBox> list = (from v in bullseyeSearch.GetResults()
+				List<HurtBox> targets = (from v in bullseyeSearch.GetResults()
 									  where v.IsValid()
 									  select v).Distinct<HurtBox>(default(HurtBox.EntityEqualityComparer)).ToList<HurtBox>();
-				for (int i = 0; i < list.Count; i++) {
+				for (int i = 0; i < targets.Count; i++) {
 					// Only crippled targets are shot, and the cripple is consumed afterwards, so
 					// each crippled stack gives one shot.
-					if (list[i].healthComponent.body.HasBuff(RoR2Content.Buffs.Cripple)) {
+					if (targets[i].healthComponent.body.HasBuff(RoR2Content.Buffs.Cripple)) {
 						new BulletAttack {
 							falloffModel = BulletAttack.FalloffModel.None,
 							damage = 1f * this.characterBody.damage,
@@ -100,10 +100,10 @@ namespace RandomSkills
 							damageType = DamageType.Generic,
 							force = 0f,
 							origin = this.characterBody.transform.position,
-							_aimVector = (list[i].gameObject.transform.position - this.characterBody.transform.position) / (list[i].gameObject.transform.position - this.characterBody.transform.position).magnitude
+							_aimVector = (targets[i].gameObject.transform.position - this.characterBody.transform.position) / (targets[i].gameObject.transform.position - this.characterBody.transform.position).magnitude
 						}.Fire();
 						Util.PlaySound("Play_huntress_R_snipe_shoot", this.characterBody.gameObject);
-						list[i].healthComponent.body.RemoveBuff(RoR2Content.Buffs.Cripple);
+						targets[i].healthComponent.body.RemoveBuff(RoR2Content.Buffs.Cripple);
 					}
 				}
 			}
@@ -117,8 +117,8 @@ namespace RandomSkills
 			if (this.inventoryTimer >= 1f) {
 				this.inventoryTimer = 0f;
 				if (this.owner) {
-					CharacterBody component = this.owner.GetComponent<CharacterBody>();
-					if (component && component.inventory) {
+					CharacterBody ownerBody = this.owner.GetComponent<CharacterBody>();
+					if (ownerBody && ownerBody.inventory) {
 						int[] itemStacks = this.characterBody.inventory.itemStacks;
 						for (int i = 0; i < itemStacks.Length; i++) {
 							if (itemStacks[i] > 0) {
@@ -129,7 +129,7 @@ namespace RandomSkills
 								this.characterBody.inventory.ResetItem((ItemIndex)i);
 							}
 						}
-						this.characterBody.inventory.CopyItemsFrom(component.inventory);
+						this.characterBody.inventory.CopyItemsFrom(ownerBody.inventory);
 					}
 				}
 			}
