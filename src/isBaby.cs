@@ -32,9 +32,8 @@ namespace RandomSkills
 				this.rigidbody.detectCollisions = true;
 			}
 			if (this.characterBody) {
-				CharacterBody characterBody = this.characterBody;
 				// The flag and god mode go back to what the body had before OnEnable.
-				if (!this.ignoredFallDamage) characterBody.bodyFlags -= CharacterBody.BodyFlags.IgnoreFallDamage;
+				if (!this.ignoredFallDamage) this.characterBody.bodyFlags -= CharacterBody.BodyFlags.IgnoreFallDamage;
 				this.characterBody.healthComponent.godMode = this.hadGodMode;
 			}
 		}

@@ -15,18 +15,16 @@ namespace RandomSkills
 			this.rigidbody = base.gameObject.GetComponent<Rigidbody>();
 			this.characterBody = base.gameObject.GetComponent<CharacterBody>();
 			if (this.characterBody) {
-				CharacterBody characterBody = this.characterBody;
-				this.ignoredFallDamage = (characterBody.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
+				this.ignoredFallDamage = (this.characterBody.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
 				this.hadGodMode = this.characterBody.healthComponent.godMode;
-				characterBody.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
+				this.characterBody.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
 				this.characterBody.healthComponent.godMode = true;
 			}
 		}
 		private void OnDisable() {
 			if (this.characterBody) {
-				CharacterBody characterBody = this.characterBody;
 				// The flag and god mode go back to what the body had before OnEnable.
-				if (!this.ignoredFallDamage) characterBody.bodyFlags -= CharacterBody.BodyFlags.IgnoreFallDamage;
+				if (!this.ignoredFallDamage) this.characterBody.bodyFlags -= CharacterBody.BodyFlags.IgnoreFallDamage;
 				this.characterBody.healthComponent.godMode = this.hadGodMode;
 			}
 		}
