@@ -18,15 +18,14 @@ namespace RandomSkills.MyEntityStates.Passives
             // One component per body: a later entry sets the index on the same one OnExit reads.
             MercPassiveIndex mPI = base.gameObject.GetComponent<MercPassiveIndex>();
             if (!mPI) mPI = base.gameObject.AddComponent<MercPassiveIndex>();
-            mPI.passiveIndex = this.i;
+            mPI.passiveIndex = this.passiveIndex;
             this.outer.SetNextStateToMain();
         }
 
         public override void OnExit()
         {
             MercPassiveIndex mPI = base.gameObject.GetComponent<MercPassiveIndex>();
-            int i = mPI.passiveIndex;
-            switch (i)
+            switch (mPI.passiveIndex)
             {
                 case 1:
                     base.characterBody.baseJumpCount = 1;
@@ -49,6 +48,6 @@ namespace RandomSkills.MyEntityStates.Passives
             base.OnExit();
         }
 
-        public int i = 0;
+        public int passiveIndex = 0;
     }
 }

@@ -12,7 +12,7 @@ namespace RandomSkills.MyEntityStates.Passives
         {
             // Index 0 picks the default branch of BasePassive: double jump, sprint in any
             // direction, and high acceleration.
-            this.i = 0;
+            this.passiveIndex = 0;
             base.OnEnter();
         }
 

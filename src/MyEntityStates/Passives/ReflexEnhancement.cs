@@ -11,7 +11,7 @@ namespace RandomSkills.MyEntityStates.Passives
         public override void OnEnter()
         {
             // Index 1 picks a single jump, 50 base crit and a crit-to-crit-damage item.
-            this.i = 1;
+            this.passiveIndex = 1;
             base.OnEnter();
         }
     }
