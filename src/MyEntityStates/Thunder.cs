@@ -56,12 +56,12 @@ namespace RandomSkills.MyEntityStates
             areaIndicatorInstance.SetActive(true);
             if (areaIndicatorInstance)
             {
-                float maxDistance = PrepWall.maxDistance;
+                float range = PrepWall.maxDistance;
                 float extraRaycastDistance = 0f;
                 Ray aimRay = GetAimRay();
                 // The extra distance from the camera adjustment is added to the max range, so a
                 // camera offset does not shorten the reach.
-                if (Physics.Raycast(CameraRigController.ModifyAimRayIfApplicable(aimRay, base.gameObject, out extraRaycastDistance), out var raycastHit, maxDistance + extraRaycastDistance, LayerIndex.world.mask))
+                if (Physics.Raycast(CameraRigController.ModifyAimRayIfApplicable(aimRay, base.gameObject, out extraRaycastDistance), out var raycastHit, range + extraRaycastDistance, LayerIndex.world.mask))
                 {
                     areaIndicatorInstance.transform.position = raycastHit.point;
                     areaIndicatorInstance.transform.up = raycastHit.normal;
